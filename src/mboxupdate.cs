@@ -1,0 +1,72 @@
+using System;
+using System.IO;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Shapes;
+using System.Data.SqlServerCe;
+
+namespace WPF_smartprinter
+{
+    /// <summary>
+    /// Interaction logic for MBoxUpdate.xaml
+    /// </summary>
+    public partial class MBoxUpdate : Window
+    {
+        public MBoxUpdate(string sCaption, string sText, string sButtonOKText, string sButtonCancelText )
+        {
+            InitializeComponent();
+            Caption.Content = sCaption;
+            Text.Text = sText;
+            btnUpdateOK.Content = sButtonOKText;
+            btnUpdateCancel.Content = sButtonCancelText;
+        }
+
+        private void btnOK_Click(object sender, RoutedEventArgs e)
+        {
+            pgDown.Visibility = Visibility.Visible;
+            lblProg.Visibility = Visibility.Visible;
+
+            // Download the update package:
+            System.Net.WebClient webClient = new System.Net.WebClient();
+            webClient.Proxy.Credentials = System.Net.CredentialCache.DefaultCredentials;
+            webClient.DownloadProgressChanged += new System.Net.DownloadProgressChangedEventHandler(webClient_DownloadProgressChanged);
+            webClient.DownloadFileCompleted += new System.ComponentModel.AsyncCompletedEventHandler(webClient_DownloadFileCompleted);
+            Uri burl = new Uri(@"http://updates.example/download/Printer_Settings.zip");
+            webClient.DownloadFileAsync(burl, System.IO.Path.GetTempPath() + "Printer_Settings.zip");
+        }
+
+        private void webClient_DownloadFileCompleted(object sender, System.ComponentModel.AsyncCompletedEventArgs e)
+        {
+            string B = string.Empty;
+
+            try
+            {
+                using (Ionic.Zip.ZipFile zip = Ionic.Zip.ZipFile.Read(System.IO.Path.GetTempPath() + "Printer_Settings.zip"))
+                {
+                    foreach (Ionic.Zip.ZipEntry entry in zip)
+                    {
+                        // extract the files
+                        entry.Extract(System.IO.Path.GetTempPath(), Ionic.Zip.ExtractExistingFileAction.OverwriteSilently);
+                        B = entry.FileName;
+                    }
+                }
+                System.Diagnostics.Process.Start(System.IO.Path.GetTempPath() + B);
+                Application.Current.Shutdown();
+            }
+            catch { }
+        }
+
+        private void webClient_DownloadProgressChanged(object sender, System.Net.DownloadProgressChangedEventArgs e)
+        {
+            pgDown.Value++;
+            lblProg.Content = (e.BytesReceived / 1024).ToString() + "/" + (e.TotalBytesToReceive / 1024).ToString() + " kByte";
+            pgDown.UpdateLayout();
+            lblProg.UpdateLayout();
+        }
+
+        private void btnUpdateCancel_Click(object sender, RoutedEventArgs e)
+        {
+            Close();
+        }
+    }
+}
