@@ -1,0 +1,44 @@
+using System;
+using System.IO;
+using System.Runtime.InteropServices;
+
+namespace WPF_smartprinter.Tests
+{
+    /// <summary>
+    /// The printers of the print-spooler stand-in (stubs/winspool): one folder for the whole run.
+    /// </summary>
+    static class Spooler
+    {
+        [DllImport("winspool.drv")]
+        private static extern void winspool_folder(string path);
+
+        private static readonly string folder = Directory.CreateTempSubdirectory("spooler").FullName;
+
+        static Spooler()
+        {
+            winspool_folder(folder);
+        }
+
+        /// <summary>A printer whose stored block is filled with 0xAA, with the marker at each position.</summary>
+        public static string Printer(string name, byte[] marker, params int[] positions)
+        {
+            byte[] block = new byte[400];
+            Array.Fill(block, (byte)0xAA);
+            foreach (int position in positions)
+                marker.CopyTo(block, position);
+            File.WriteAllBytes(Path.Combine(folder, name + ".cfg"), block);
+            return name;
+        }
+
+        public static byte[] Block(string name)
+        {
+            return File.ReadAllBytes(Path.Combine(folder, name + ".cfg"));
+        }
+
+        public static byte[] Raw(string name)
+        {
+            string path = Path.Combine(folder, name + ".raw");
+            return File.Exists(path) ? File.ReadAllBytes(path) : null;
+        }
+    }
+}
