@@ -28,7 +28,7 @@ namespace WPF_smartprinter
         private string args = null;
         private string sDriver = string.Empty;
         private string sDriverVersionSettings = string.Empty;
-        private string sDBConn = @"Data Source=" + Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\WAGO\Printer Settings\Settings.sdf;Persist Security Info=False;";
+        private string sDBConn = @"Data Source=" + Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\OBLERIO\Printer Settings\Settings.sdf;Persist Security Info=False;";
         private string sArgument = string.Empty;
         private string sLink = string.Empty;
         private string sMaterial = string.Empty;
@@ -53,6 +53,8 @@ namespace WPF_smartprinter
             InitializeComponent();
 
             this.Hide();
+
+            LoadSettings();
 
             ssdal = new ProcessStartInfo();
             ssdal.FileName = "ssdal.exe";
@@ -111,12 +113,12 @@ namespace WPF_smartprinter
 
                 try
                 {
-                    string sTempFolder = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\WAGO\Printer Settings\OK";
+                    string sTempFolder = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\OBLERIO\Printer Settings\OK";
                     if (!System.IO.Directory.Exists(sTempFolder)) System.IO.Directory.CreateDirectory(sTempFolder);
                     string[] temp = sLink.Split('/');
                     string filename = Path.GetFileName(temp[temp.Length - 1]);
 
-                    sPathSave = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\WAGO\Printer Settings\OK\" + filename;
+                    sPathSave = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\OBLERIO\Printer Settings\OK\" + filename;
 
                     if (!string.Equals(Path.GetDirectoryName(Path.GetFullPath(sPathSave)), Path.GetFullPath(sTempFolder).TrimEnd(Path.DirectorySeparatorChar), StringComparison.OrdinalIgnoreCase))
                         throw new IOException("Invalid file name: " + filename);
@@ -174,12 +176,12 @@ namespace WPF_smartprinter
 
                 try
                 {
-                    string sTempFolder = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\WAGO\Printer Settings\OK";
+                    string sTempFolder = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\OBLERIO\Printer Settings\OK";
                     if (!System.IO.Directory.Exists(sTempFolder)) System.IO.Directory.CreateDirectory(sTempFolder);
                     string[] temp = sLink.Split('\\');
                     string filename = temp[temp.Length - 1];
 
-                    sPathSave = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\WAGO\Printer Settings\OK\" + filename;
+                    sPathSave = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\OBLERIO\Printer Settings\OK\" + filename;
 
                     sPathSave = sLink;
 
@@ -337,7 +339,7 @@ namespace WPF_smartprinter
         {
             try
             {
-                string FileData = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\WAGO\Printer Settings\settings.ini";
+                string FileData = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\OBLERIO\Printer Settings\settings.ini";
                 {
                     StreamReader tr = new StreamReader(FileData);
                     string sSelectedLocal = tr.ReadLine();
@@ -427,7 +429,7 @@ namespace WPF_smartprinter
                 {
                     set = new Settings
                     {
-                        sSettings = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\WAGO\Printer Settings\settings\" + rdr[0].ToString(),
+                        sSettings = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\OBLERIO\Printer Settings\settings\" + rdr[0].ToString(),
                         fHorizontal = Convert.ToDouble(rdr[1].ToString()),
                         fVertical = Convert.ToDouble(rdr[2].ToString()),
                         iHeat = Convert.ToInt32(rdr[3].ToString()),
@@ -448,7 +450,7 @@ namespace WPF_smartprinter
                 {
                     HelperClass.WriteSDS(selected.sSettings, selected.fHorizontal.ToString(), selected.fVertical.ToString(), sLocale, selected.bV_Offset, sPrinterType);
 
-                    ssdal.Arguments = "/p \"" + sPrinter + "\" settings import \"" + selected.sSettings;
+                    ssdal.Arguments = "/p \"" + sPrinter + "\" settings import \"" + selected.sSettings + "\"";
 
                     Process LoadSettingsSDALProcess = Process.Start(ssdal);
                     LoadSettingsSDALProcess.WaitForExit();
@@ -459,9 +461,9 @@ namespace WPF_smartprinter
                     if (sPrinterType == "TP343" || sPrinterType == "TP345")
                     {
                         if (selected.bV_Offset == true)
-                            TP343_Seagull.SetVorlagenanfangAnpassung(sPrinter, (float)selected.fVertical);
-                        else
                             TP343_Seagull.SetVorlagenanfangAnpassung(sPrinter, 0);
+                        else
+                            TP343_Seagull.SetVorlagenanfangAnpassung(sPrinter, (float)selected.fVertical);
 
                         TP343_Seagull.SetTemperatur(sPrinter, selected.iHeat);
                     }

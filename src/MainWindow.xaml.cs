@@ -541,8 +541,7 @@ namespace WPF_smartprinter
                     // file in the next step.
                     HelperClass.WriteSDS(selected.sSettings, selected.fHorizontal.ToString(), selected.fVertical.ToString(),sLocale, selected.bV_Offset,sPrinterType);
 
-                    // The closing quote after the file path is missing from this argument string.
-                    ssdal.Arguments = "/p \"" + sPrinter + "\" settings import \"" + selected.sSettings;
+                    ssdal.Arguments = "/p \"" + sPrinter + "\" settings import \"" + selected.sSettings + "\"";
 
                     Process proc = Process.Start(ssdal);
                     // Waiting ensures the import has finished before the driver-specific settings
@@ -639,10 +638,9 @@ namespace WPF_smartprinter
                 connDB.Open();
             SqlCeDataReader r = cmdDB.ExecuteReader();
 
+            bOwnExist = false;
             while (r.Read())
             {
-                // bOwnExist is never reset, so once any own label was found the edit menu stays
-                // enabled for later printers too.
                 bOwnExist = true;
                 ((Model)this.DataContext).SettingsList.Add(new Settings() { sImage = AppDomain.CurrentDomain.BaseDirectory + "pictures\\EtickettenRolle.png", sArtNo = r[1].ToString(), sDescription = "", sSettings = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\OBLERIO\\Printer Settings\\settings\\" + r[0].ToString(), fHorizontal = Convert.ToDouble(r[3].ToString()), fVertical = Convert.ToDouble(r[4].ToString()), sType = rm.GetString("menuOwn", objCI), sToolTip = "", sTTImage = r[2].ToString(), iHeat = Convert.ToInt32(r[5].ToString()), bSettingsVisible=false,bV_Offset=false});
             }
@@ -989,10 +987,10 @@ namespace WPF_smartprinter
 
             if (!string.IsNullOrEmpty(sFile))
             {
-                // Export runs without waiting, so the success message can appear before ssdal has
-                // finished writing the file.
+                // The success message waits until ssdal has written the file.
                 ssdal.Arguments = "/p \"" + sPrinter + "\" settings export \"" + sFile + "\"";
                 Process proc = Process.Start(ssdal);
+                proc.WaitForExit();
 
                 MBox box = new MBox("", sMessageExportOKText, "OK");
                 box.ShowDialog();

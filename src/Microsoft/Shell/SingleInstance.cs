@@ -56,11 +56,18 @@ namespace Microsoft.Shell
 
         private static void SignalFirstInstance(IList<string> args)
         {
-            using (NamedPipeClientStream client = new NamedPipeClientStream(".", channelName, PipeDirection.Out))
+            try
             {
-                client.Connect(2000);
-                using (StreamWriter writer = new StreamWriter(client))
-                    writer.Write(string.Join("\n", args));
+                using (NamedPipeClientStream client = new NamedPipeClientStream(".", channelName, PipeDirection.Out))
+                {
+                    client.Connect(2000);
+                    using (StreamWriter writer = new StreamWriter(client))
+                        writer.Write(string.Join("\n", args));
+                }
+            }
+            catch (Exception)
+            {
+                // The first instance is closing: this one shuts down all the same.
             }
         }
 
