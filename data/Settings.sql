@@ -72,3 +72,4 @@ INSERT INTO Description (ArtNo, L_ID, Description, TTText, Typ) VALUES ('TP298-2
 INSERT INTO Description (ArtNo, L_ID, Description, TTText, Typ) VALUES ('TP298-200', 3, 'TP298-200 Étiquette 25 x 9 mm', 'Rouleau d''étiquettes, blanc', 'Étiquettes');
 INSERT INTO Description (ArtNo, L_ID, Description, TTText, Typ) VALUES ('TP298-200', 6, 'TP298-200 Etiqueta 25 x 9 mm', 'Rollo de etiquetas, blanco', 'Etiquetas');
 INSERT INTO Description (ArtNo, L_ID, Description, TTText, Typ) VALUES ('TP298-200', 9, 'TP298-200 Etykieta 25 x 9 mm', 'Rolka etykiet, biała', 'Etykiety');
+UPDATE Settings SET Favorite = 1 WHERE ArtNo IN ('SP-100', 'TP343-100', 'TP298-100');

@@ -63,20 +63,20 @@ namespace WPF_smartprinter.Tests
         public void NewDatabase_KeepsTheUserOffsetsOfTheSameLabelAndPrinter_AndTheOwnLabels()
         {
             SqlCeConnection connOld = Database("Settings_OLD.sdf",
-                "UPDATE Settings SET Versatz_H = 1.5, Versatz_V = -0.5, Heat = 3, Favorite = 1, Stop_Position = 12.5, Cut = 1 WHERE ArtNo = 'SP-100';" +
+                "UPDATE Settings SET Versatz_H = 1.5, Versatz_V = -0.5, Heat = 3, Favorite = 1, Stop_Position = 12.5, Cut = 1 WHERE ArtNo = 'SP-200';" +
                 "INSERT INTO Own ([File], Description, Bild, Versatz_H, Versatz_V, Drucker, Heat) VALUES ('\\Own\\mine.sds', 'Mine', '', 0.7, 0.2, 'TP298', -2);");
             SqlCeConnection conn = Database("Settings.sdf",
-                "INSERT INTO Settings (ArtNo, Drucker, [File]) VALUES ('SP-100', 'TP343', 'other.sds');");
+                "INSERT INTO Settings (ArtNo, Drucker, [File]) VALUES ('SP-200', 'TP343', 'other.sds');");
 
             HelperClass.UpdateOffsets(conn, connOld);
             HelperClass.InsertOwn(conn, connOld);
 
-            object[] kept = Row(conn, "SELECT Versatz_H, Versatz_V, Heat, Favorite, Stop_Position, Cut FROM Settings WHERE ArtNo = 'SP-100' AND Drucker = 'smartPrinter'");
+            object[] kept = Row(conn, "SELECT Versatz_H, Versatz_V, Heat, Favorite, Stop_Position, Cut FROM Settings WHERE ArtNo = 'SP-200' AND Drucker = 'smartPrinter'");
             Assert.Equal(new object[] { 1.5, -0.5, 3L, true, 12.5, true }, kept);
             // GetFavorites and ExternStart read the flags this way.
             Assert.True(Convert.ToBoolean(kept[3].ToString()));
 
-            object[] other = Row(conn, "SELECT Versatz_H, Versatz_V, Heat, Favorite, Stop_Position, Cut FROM Settings WHERE ArtNo = 'SP-100' AND Drucker = 'TP343'");
+            object[] other = Row(conn, "SELECT Versatz_H, Versatz_V, Heat, Favorite, Stop_Position, Cut FROM Settings WHERE ArtNo = 'SP-200' AND Drucker = 'TP343'");
             Assert.Equal(new object[] { 0.0, 0.0, 0L, false, 0.0, false }, other);
 
             object[] own = Row(conn, "SELECT [File], Description, Versatz_H, Versatz_V, Drucker, Heat FROM Own");
