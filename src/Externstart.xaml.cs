@@ -55,6 +55,7 @@ namespace WPF_smartprinter
             this.Hide();
 
             LoadSettings();
+            Thread.CurrentThread.CurrentCulture = new CultureInfo(sLocale);
 
             ssdal = new ProcessStartInfo();
             ssdal.FileName = "ssdal.exe";
