@@ -14,8 +14,8 @@ namespace WPF_smartprinter
         [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Auto)]
         public struct PRINTER_DEFAULTS
         {
-            public int pDatatype;
-            public int pDevMode;
+            public IntPtr pDatatype;
+            public IntPtr pDevMode;
             public int DesiredAccess;
         }
         [DllImport("winspool.Drv", EntryPoint = "OpenPrinterW", SetLastError = true, CharSet = CharSet.Unicode, ExactSpelling = true,
@@ -28,6 +28,19 @@ namespace WPF_smartprinter
         [DllImport("winspool.Drv", EntryPoint = "GetPrinterA", SetLastError = true, CharSet = CharSet.Ansi, ExactSpelling = true,
         CallingConvention = CallingConvention.StdCall)]
         private static extern bool GetPrinter(IntPtr hPrinter, Int32 dwLevel, IntPtr pPrinter, Int32 dwBuf, out Int32 dwNeeded);
+
+        [DllImport("winspool.Drv", EntryPoint = "OpenPrinterW", SetLastError = true, CharSet = CharSet.Unicode, ExactSpelling = true,
+        CallingConvention = CallingConvention.StdCall)]
+        private static extern bool OpenPrinter(string src, ref IntPtr hPrinter, ref PRINTER_DEFAULTS pd);
+
+        [DllImport("winspool.Drv", EntryPoint = "ClosePrinter", SetLastError = true, ExactSpelling = true, CallingConvention = CallingConvention.StdCall)]
+        private static extern bool ClosePrinter(IntPtr hPrinter);
+
+        /// <summary>
+        /// The setters open the printer with PRINTER_ALL_ACCESS, because a level-2 SetPrinter needs
+        /// administer access.
+        /// </summary>
+        static PRINTER_DEFAULTS pdAllAccess = new PRINTER_DEFAULTS { DesiredAccess = 0x000F000C };
 
         /// <summary>
         /// The limits are narrower than those of the other model. The value is stored in
@@ -64,6 +77,7 @@ namespace WPF_smartprinter
 
             if (nBytesNeeded <= 0)
             {
+                ClosePrinterInfo();
                 throw new Exception("Unable to allocate memory");
             }
 
@@ -73,6 +87,7 @@ namespace WPF_smartprinter
 
             if (nRet == 0)
             {
+                ClosePrinterInfo();
                 throw new Exception("Unable to read printerinfo");
             }
 
@@ -82,6 +97,7 @@ namespace WPF_smartprinter
             if(iPosValue1 == -1)
             {
                 System.Console.WriteLine("Wrong driver. Please select the TP298 (cab A4+) Seagull driver!");
+                ClosePrinterInfo();
                 throw new System.Exception("Wrong driver. Please select the TP298 (cab A4+) Seagull driver!");
             }
 
@@ -95,6 +111,7 @@ namespace WPF_smartprinter
 
             float Value = (float)Math.Round(((float) iDot   / (float) 1000),1);
 
+            ClosePrinterInfo();
             return Value;
         }
 
@@ -185,7 +202,7 @@ namespace WPF_smartprinter
             byte[] iValue;
             iValue = BitConverter.GetBytes(iValue1);
 
-            nRet = Convert.ToInt32(OpenPrinter(PrinterName, ref hPrinter, (int)0));
+            nRet = Convert.ToInt32(OpenPrinter(PrinterName, ref hPrinter, ref pdAllAccess));
 
             if (nRet == 0)
             {
@@ -196,6 +213,7 @@ namespace WPF_smartprinter
 
             if (nBytesNeeded <= 0)
             {
+                ClosePrinterInfo();
                 throw new Exception("Unable to allocate memory");
             }
 
@@ -205,6 +223,7 @@ namespace WPF_smartprinter
 
             if (nRet == 0)
             {
+                ClosePrinterInfo();
                 throw new Exception("Unable to read printersettings");
             }
 
@@ -212,6 +231,7 @@ namespace WPF_smartprinter
             if (iPosValue1 < 0)
             {
                 System.Console.WriteLine("Wrong driver. Please select the TP298 (cab A4+) Seagull driver!");
+                ClosePrinterInfo();
                 throw new System.Exception("Wrong driver. Please select the TP298 (cab A4+) Seagull driver!");
             }
 
@@ -252,7 +272,10 @@ namespace WPF_smartprinter
                     }
                 }
             }
-            SetPrinter(hPrinter, 2, ptrPrinterInfo, 0);
+            bool bWritten = SetPrinter(hPrinter, 2, ptrPrinterInfo, 0);
+            ClosePrinterInfo();
+            if (!bWritten)
+                throw new Exception("Unable to write printersettings");
         }
 
         //Druckeinstellungen ändern
@@ -282,7 +305,7 @@ namespace WPF_smartprinter
                 iValue[3] = 0;
 
             }
-            nRet = Convert.ToInt32(OpenPrinter(PrinterName, ref hPrinter, (int)0));
+            nRet = Convert.ToInt32(OpenPrinter(PrinterName, ref hPrinter, ref pdAllAccess));
 
             if (nRet == 0)
             {
@@ -293,6 +316,7 @@ namespace WPF_smartprinter
 
             if (nBytesNeeded <= 0)
             {
+                ClosePrinterInfo();
                 throw new Exception("Unable to allocate memory");
             }
 
@@ -302,6 +326,7 @@ namespace WPF_smartprinter
 
             if (nRet == 0)
             {
+                ClosePrinterInfo();
                 throw new Exception("Unable to read printersettings");
             }
 
@@ -311,6 +336,7 @@ namespace WPF_smartprinter
             if (iPosValue1 < 0)
             {
                 System.Console.WriteLine("Wrong driver. Please select the TP298 (cab A4+) Seagull driver!");
+                ClosePrinterInfo();
                 throw new System.Exception("Wrong driver. Please select the TP298 (cab A4+) Seagull driver!");
             }
 
@@ -323,8 +349,20 @@ namespace WPF_smartprinter
             }
 
             // Unlike the other model, no flag is cleared before the write-back.
-            SetPrinter(hPrinter, 2, ptrPrinterInfo, 0);
+            bool bWritten = SetPrinter(hPrinter, 2, ptrPrinterInfo, 0);
+            ClosePrinterInfo();
+            if (!bWritten)
+                throw new Exception("Unable to write printersettings");
         }
         #endregion write Printersettings
+        /// <summary>
+        /// Frees the buffer and closes the printer handle of the current call.
+        /// </summary>
+        private static void ClosePrinterInfo()
+        {
+            Marshal.FreeHGlobal(ptrPrinterInfo);
+            ptrPrinterInfo = IntPtr.Zero;
+            ClosePrinter(hPrinter);
+        }
     }
 }

@@ -28,8 +28,8 @@ namespace WPF_smartprinter
         [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Auto)]
         public struct PRINTER_DEFAULTS
         {
-            public int pDatatype;
-            public int pDevMode;
+            public IntPtr pDatatype;
+            public IntPtr pDevMode;
             public int DesiredAccess;
         };
 
@@ -41,6 +41,18 @@ namespace WPF_smartprinter
 
         [DllImport("winspool.Drv", EntryPoint = "GetPrinterA", SetLastError = true, CharSet = CharSet.Ansi, ExactSpelling = true, CallingConvention = CallingConvention.StdCall)]
         private static extern bool GetPrinter(IntPtr hPrinter, int dwLevel, IntPtr pPrinter, int dwBuf, out int dwNeeded);
+
+        [DllImport("winspool.Drv", EntryPoint = "OpenPrinterW", SetLastError = true, CharSet = CharSet.Unicode, ExactSpelling = true, CallingConvention = CallingConvention.StdCall)]
+        private static extern bool OpenPrinter([MarshalAs(UnmanagedType.LPWStr)]string src, ref IntPtr hPrinter, ref PRINTER_DEFAULTS pd);
+
+        [DllImport("winspool.Drv", EntryPoint = "ClosePrinter", SetLastError = true, ExactSpelling = true, CallingConvention = CallingConvention.StdCall)]
+        private static extern bool ClosePrinter(IntPtr hPrinter);
+
+        /// <summary>
+        /// The setters open the printer with PRINTER_ALL_ACCESS, because a level-2 SetPrinter needs
+        /// administer access.
+        /// </summary>
+        static PRINTER_DEFAULTS pdAllAccess = new PRINTER_DEFAULTS { DesiredAccess = 0x000F000C };
 
         /// <summary>
         /// Returns the stored offset in units of 1/1000, rounded to one decimal: a stored 2500
@@ -60,6 +72,7 @@ namespace WPF_smartprinter
 
             if (nBytesNeeded <= 0)
             {
+                ClosePrinterInfo();
                 throw new Exception("Unable to allocate memory");
             }
             ptrPrinterInfo = Marshal.AllocHGlobal(nBytesNeeded);
@@ -67,6 +80,7 @@ namespace WPF_smartprinter
             nRet = Convert.ToInt32(GetPrinter(hPrinter, 2, ptrPrinterInfo, nBytesNeeded, out nJunk));
             if (nRet == 0)
             {
+                ClosePrinterInfo();
                 throw new Exception("Unable to read printerinfo");
             }
 
@@ -74,6 +88,7 @@ namespace WPF_smartprinter
             if (iPosValue1 == -1)
             {
                 Console.WriteLine("Wrong driver. Please select the TP343 (TSC TTP-343) Seagull driver!");
+                ClosePrinterInfo();
                 throw new Exception("Wrong driver. Please select the TP343 (TSC TTP-343) Seagull driver!");
             }
 
@@ -84,6 +99,7 @@ namespace WPF_smartprinter
             // sign-extension bytes written after them are not read back.
             Int16 iValue = BitConverter.ToInt16(bytes, 0);
 
+            ClosePrinterInfo();
             return (float)Math.Round((double)((float)iValue / 1000f), 1);
         }
         
@@ -163,7 +179,7 @@ namespace WPF_smartprinter
             Int16 value = (Int16)((float)fValue * 1000f);
             Byte[] bytes = BitConverter.GetBytes(value);
            
-            nRet = (long)Convert.ToInt32(OpenPrinter(PrinterName, ref hPrinter, 0));
+            nRet = (long)Convert.ToInt32(OpenPrinter(PrinterName, ref hPrinter, ref pdAllAccess));
             if (nRet == 0)
             {
                 throw new Exception("Unable to open printer connection");
@@ -173,6 +189,7 @@ namespace WPF_smartprinter
 
             if (nBytesNeeded <= 0)
             {
+                ClosePrinterInfo();
                 throw new Exception("Unable to allocate memory");
             }
             ptrPrinterInfo = Marshal.AllocHGlobal(nBytesNeeded);
@@ -180,6 +197,7 @@ namespace WPF_smartprinter
             nRet = Convert.ToInt32(GetPrinter(hPrinter, 2, ptrPrinterInfo, nBytesNeeded, out nJunk));
             if (nRet == 0)
             {
+                ClosePrinterInfo();
                 throw new Exception("Unable to read printersettings");
             }
 
@@ -188,6 +206,7 @@ namespace WPF_smartprinter
             if (iPosValue1 < 0)
             {
                 Console.WriteLine("Wrong driver. Please select the TP343 (TSC TTP-343) Seagull driver!");
+                ClosePrinterInfo();
                 throw new Exception("Wrong driver. Please select the TP343 (TSC TTP-343) Seagull driver!");
             }
 
@@ -236,9 +255,11 @@ namespace WPF_smartprinter
             if (iPosFlagAktuelleDruckeinstellungenVerwenden2 >= 0)
                 Marshal.WriteByte(ptrPrinterInfo, iPosFlagAktuelleDruckeinstellungenVerwenden2, 0x00);
 
-            // Command 0 writes the whole patched PRINTER_INFO_2 back. The return value is not
-            // checked, so a failed write is not reported.
-            SetPrinter(hPrinter, 2, ptrPrinterInfo, 0);
+            // Command 0 writes the whole patched PRINTER_INFO_2 back; a failed write is reported.
+            bool bWritten = SetPrinter(hPrinter, 2, ptrPrinterInfo, 0);
+            ClosePrinterInfo();
+            if (!bWritten)
+                throw new Exception("Unable to write printersettings");
         }
 
         /// <summary>
@@ -255,7 +276,7 @@ namespace WPF_smartprinter
 
             Byte b1 = (Byte)iTemperatur;
 
-            nRet = (long)Convert.ToInt32(OpenPrinter(PrinterName, ref hPrinter, 0));
+            nRet = (long)Convert.ToInt32(OpenPrinter(PrinterName, ref hPrinter, ref pdAllAccess));
             if (nRet == 0)
             {
                 throw new Exception("Unable to open printer connection");
@@ -265,6 +286,7 @@ namespace WPF_smartprinter
 
             if (nBytesNeeded <= 0)
             {
+                ClosePrinterInfo();
                 throw new Exception("Unable to allocate memory");
             }
             ptrPrinterInfo = Marshal.AllocHGlobal(nBytesNeeded);
@@ -272,6 +294,7 @@ namespace WPF_smartprinter
             nRet = Convert.ToInt32(GetPrinter(hPrinter, 2, ptrPrinterInfo, nBytesNeeded, out nJunk));
             if (nRet == 0)
             {
+                ClosePrinterInfo();
                 throw new Exception("Unable to read printersettings");
             }
 
@@ -282,6 +305,7 @@ namespace WPF_smartprinter
             if (iPosValue1 < 0)
             {
                 Console.WriteLine("Wrong driver. Please select the TP343 (TSC TTP-343) Seagull driver!");
+                ClosePrinterInfo();
                 throw new Exception("Wrong driver. Please select the TP343 (TSC TTP-343) Seagull driver!");
             }
 
@@ -300,7 +324,20 @@ namespace WPF_smartprinter
             if (iPosFlagAktuelleDruckeinstellungenVerwenden2 >= 0)
                 Marshal.WriteByte(ptrPrinterInfo, iPosFlagAktuelleDruckeinstellungenVerwenden2, 0x00);
 
-            SetPrinter(hPrinter, 2, ptrPrinterInfo, 0);
+            bool bWritten = SetPrinter(hPrinter, 2, ptrPrinterInfo, 0);
+            ClosePrinterInfo();
+            if (!bWritten)
+                throw new Exception("Unable to write printersettings");
+        }
+
+        /// <summary>
+        /// Frees the buffer and closes the printer handle of the current call.
+        /// </summary>
+        private static void ClosePrinterInfo()
+        {
+            Marshal.FreeHGlobal(ptrPrinterInfo);
+            ptrPrinterInfo = IntPtr.Zero;
+            ClosePrinter(hPrinter);
         }
     }
 }

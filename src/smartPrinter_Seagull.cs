@@ -14,8 +14,8 @@ namespace WPF_smartprinter
         [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Auto)]
         public struct PRINTER_DEFAULTS
         {
-            public int pDatatype;
-            public int pDevMode;
+            public IntPtr pDatatype;
+            public IntPtr pDevMode;
             public int DesiredAccess;
         }
         [DllImport("winspool.Drv", EntryPoint = "OpenPrinterW", SetLastError = true, CharSet = CharSet.Unicode, ExactSpelling = true,
@@ -28,6 +28,19 @@ namespace WPF_smartprinter
         [DllImport("winspool.Drv", EntryPoint = "GetPrinterA", SetLastError = true, CharSet = CharSet.Ansi, ExactSpelling = true,
         CallingConvention = CallingConvention.StdCall)]
         private static extern bool GetPrinter(IntPtr hPrinter, Int32 dwLevel, IntPtr pPrinter, Int32 dwBuf, out Int32 dwNeeded);
+
+        [DllImport("winspool.Drv", EntryPoint = "OpenPrinterW", SetLastError = true, CharSet = CharSet.Unicode, ExactSpelling = true,
+        CallingConvention = CallingConvention.StdCall)]
+        private static extern bool OpenPrinter(string src, ref IntPtr hPrinter, ref PRINTER_DEFAULTS pd);
+
+        [DllImport("winspool.Drv", EntryPoint = "ClosePrinter", SetLastError = true, ExactSpelling = true, CallingConvention = CallingConvention.StdCall)]
+        private static extern bool ClosePrinter(IntPtr hPrinter);
+
+        /// <summary>
+        /// The setters open the printer with PRINTER_ALL_ACCESS, because a level-2 SetPrinter needs
+        /// administer access.
+        /// </summary>
+        static PRINTER_DEFAULTS pdAllAccess = new PRINTER_DEFAULTS { DesiredAccess = 0x000F000C };
 
         /// <summary>
         /// Limits for the print start offset in the same unit the caller passes; the value is
@@ -76,6 +89,7 @@ namespace WPF_smartprinter
 
             if (nBytesNeeded <= 0)
             {
+                ClosePrinterInfo();
                 throw new Exception("Unable to allocate memory");
             }
 
@@ -87,6 +101,7 @@ namespace WPF_smartprinter
 
             if (nRet == 0)
             {
+                ClosePrinterInfo();
                 throw new Exception("Unable to read printerinfo");
             }
 
@@ -96,6 +111,7 @@ namespace WPF_smartprinter
             if(iPosValue1 == -1)
             {
                 System.Console.WriteLine("Wrong driver. Please select the smartPrinter Seagull driver!");
+                ClosePrinterInfo();
                 throw new System.Exception("Wrong driver. Please select the smartPrinter Seagull driver!");
             }
 
@@ -113,6 +129,7 @@ namespace WPF_smartprinter
             // back rounded.
             float Value = (float)Math.Round(((float) iDot   / (float) 1000),1);
 
+            ClosePrinterInfo();
             return Value;
         }
 
@@ -129,6 +146,7 @@ namespace WPF_smartprinter
 
             if (nBytesNeeded <= 0)
             {
+                ClosePrinterInfo();
                 throw new Exception("Unable to allocate memory");
             }
 
@@ -138,6 +156,7 @@ namespace WPF_smartprinter
 
             if (nRet == 0)
             {
+                ClosePrinterInfo();
                 throw new Exception("Unable to read printerinfo");
             }
 
@@ -145,21 +164,23 @@ namespace WPF_smartprinter
             if (iPosValue1 == -1)
             {
                 System.Console.WriteLine("Wrong driver. Please select the smartPrinter Seagull driver!");
+                ClosePrinterInfo();
                 throw new System.Exception("Wrong driver. Please select the smartPrinter Seagull driver!");
             }
 
-            // The stop position sits four bytes after the start offset and uses the same 16-bit
-            // encoding in thousandths.
+            // The stop position sits four bytes after the start offset, in thousandths. It is never
+            // negative and reaches 40000, so its low 16 bits are read unsigned.
             Byte byteValue0 = Marshal.ReadByte(ptrPrinterInfo, (iPosValue1 + 4));
             Byte byteValue1 = Marshal.ReadByte(ptrPrinterInfo, (iPosValue1 + 5));
 
             byte[] bytearray = new byte[2];
             bytearray[0] = byteValue0;
             bytearray[1] = byteValue1;
-            Int16 iDot = BitConverter.ToInt16(bytearray, 0);
+            UInt16 iDot = BitConverter.ToUInt16(bytearray, 0);
 
             float Value = (float)Math.Round(((float)iDot / (float)1000), 1);
 
+            ClosePrinterInfo();
             return Value;
         }
 
@@ -245,7 +266,7 @@ namespace WPF_smartprinter
             byte[] iValue;
             iValue = BitConverter.GetBytes(iValue1);
 
-            nRet = Convert.ToInt32(OpenPrinter(PrinterName, ref hPrinter, (int)0));
+            nRet = Convert.ToInt32(OpenPrinter(PrinterName, ref hPrinter, ref pdAllAccess));
 
             if (nRet == 0)
             {
@@ -256,6 +277,7 @@ namespace WPF_smartprinter
 
             if (nBytesNeeded <= 0)
             {
+                ClosePrinterInfo();
                 throw new Exception("Unable to allocate memory");
             }
 
@@ -265,6 +287,7 @@ namespace WPF_smartprinter
 
             if (nRet == 0)
             {
+                ClosePrinterInfo();
                 throw new Exception("Unable to read printersettings");
             }
 
@@ -272,6 +295,7 @@ namespace WPF_smartprinter
             if(iPosValue1 < 0)
             {
                 System.Console.WriteLine("Wrong driver. Please select the smartPrinter Seagull driver!");
+                ClosePrinterInfo();
                 throw new System.Exception("Wrong driver. Please select the smartPrinter Seagull driver!");
             }
 
@@ -317,7 +341,10 @@ namespace WPF_smartprinter
 
             // Level 2 with command 0 writes the complete patched structure back, including the
             // fields that were not changed.
-            SetPrinter(hPrinter, 2, ptrPrinterInfo, 0);
+            bool bWritten = SetPrinter(hPrinter, 2, ptrPrinterInfo, 0);
+            ClosePrinterInfo();
+            if (!bWritten)
+                throw new Exception("Unable to write printersettings");
         }
 
         //Druckeinstellungen ändern
@@ -330,12 +357,13 @@ namespace WPF_smartprinter
             if (fValue > (Single)40)
                 fValue = (Single)40;
 
-            short iValue1 = (short)(fValue * 1000);
+            // 40 gives 40000, past Int16, so the value is scaled into an Int32.
+            int iValue1 = (int)(fValue * 1000);
 
             byte[] iValue;
             iValue = BitConverter.GetBytes(iValue1);
 
-            nRet = Convert.ToInt32(OpenPrinter(PrinterName, ref hPrinter, (int)0));
+            nRet = Convert.ToInt32(OpenPrinter(PrinterName, ref hPrinter, ref pdAllAccess));
 
             if (nRet == 0)
             {
@@ -346,6 +374,7 @@ namespace WPF_smartprinter
 
             if (nBytesNeeded <= 0)
             {
+                ClosePrinterInfo();
                 throw new Exception("Unable to allocate memory");
             }
 
@@ -355,6 +384,7 @@ namespace WPF_smartprinter
 
             if (nRet == 0)
             {
+                ClosePrinterInfo();
                 throw new Exception("Unable to read printersettings");
             }
 
@@ -362,6 +392,7 @@ namespace WPF_smartprinter
             if (iPosValue1 < 0)
             {
                 System.Console.WriteLine("Wrong driver. Please select the smartPrinter Seagull driver!");
+                ClosePrinterInfo();
                 throw new System.Exception("Wrong driver. Please select the smartPrinter Seagull driver!");
             }
 
@@ -401,7 +432,10 @@ namespace WPF_smartprinter
             if (iPosFlagAktuelleDruckeinstellungenVerwenden2 >= 0)
                 Marshal.WriteByte(ptrPrinterInfo, (iPosFlagAktuelleDruckeinstellungenVerwenden2), 0);
 
-            SetPrinter(hPrinter, 2, ptrPrinterInfo, 0);
+            bool bWritten = SetPrinter(hPrinter, 2, ptrPrinterInfo, 0);
+            ClosePrinterInfo();
+            if (!bWritten)
+                throw new Exception("Unable to write printersettings");
         }
         /// <summary>
         /// Heat is a single byte in the range 0..19. It is written only to the second-marker copy.
@@ -417,7 +451,7 @@ namespace WPF_smartprinter
 
             byte iValue1 = (byte)iTemperatur;
 
-            nRet = Convert.ToInt32(OpenPrinter(PrinterName, ref hPrinter, (int)0));
+            nRet = Convert.ToInt32(OpenPrinter(PrinterName, ref hPrinter, ref pdAllAccess));
 
             if (nRet == 0)
             {
@@ -428,6 +462,7 @@ namespace WPF_smartprinter
 
             if (nBytesNeeded <= 0)
             {
+                ClosePrinterInfo();
                 throw new Exception("Unable to allocate memory");
             }
 
@@ -437,6 +472,7 @@ namespace WPF_smartprinter
 
             if (nRet == 0)
             {
+                ClosePrinterInfo();
                 throw new Exception("Unable to read printersettings");
             }
 
@@ -444,6 +480,7 @@ namespace WPF_smartprinter
             if (iPosValue1 < 0)
             {
                 System.Console.WriteLine("Wrong driver. Please select the smartPrinter Seagull driver!");
+                ClosePrinterInfo();
                 throw new System.Exception("Wrong driver. Please select the smartPrinter Seagull driver!");
             }
 
@@ -456,7 +493,10 @@ namespace WPF_smartprinter
                 Marshal.WriteByte(ptrPrinterInfo, (iPosFlagAktuelleDruckeinstellungenVerwenden1), 0);
             if (iPosFlagAktuelleDruckeinstellungenVerwenden2 >= 0)
                 Marshal.WriteByte(ptrPrinterInfo, (iPosFlagAktuelleDruckeinstellungenVerwenden2), 0);
-            SetPrinter(hPrinter, 2, ptrPrinterInfo, 0);
+            bool bWritten = SetPrinter(hPrinter, 2, ptrPrinterInfo, 0);
+            ClosePrinterInfo();
+            if (!bWritten)
+                throw new Exception("Unable to write printersettings");
         }
 
         //Druckeinstellungen ändern
@@ -469,7 +509,7 @@ namespace WPF_smartprinter
 
             byte iValue1 = (byte)iCutterStatus;
 
-            nRet = Convert.ToInt32(OpenPrinter(PrinterName, ref hPrinter, (int)0));
+            nRet = Convert.ToInt32(OpenPrinter(PrinterName, ref hPrinter, ref pdAllAccess));
 
             if (nRet == 0)
             {
@@ -480,6 +520,7 @@ namespace WPF_smartprinter
 
             if (nBytesNeeded <= 0)
             {
+                ClosePrinterInfo();
                 throw new Exception("Unable to allocate memory");
             }
 
@@ -489,12 +530,14 @@ namespace WPF_smartprinter
 
             if (nRet == 0)
             {
+                ClosePrinterInfo();
                 throw new Exception("Unable to read printersettings");
             }
             GetDataIndex();
             if (iPosValue1 < 0)
             {
                 System.Console.WriteLine("Wrong driver. Please select the smartPrinter Seagull driver!");
+                ClosePrinterInfo();
                 throw new System.Exception("Wrong driver. Please select the smartPrinter Seagull driver!");
             }
 
@@ -511,8 +554,20 @@ namespace WPF_smartprinter
             if (iPosFlagAktuelleDruckeinstellungenVerwenden2 >= 0)
                 Marshal.WriteByte(ptrPrinterInfo, (iPosFlagAktuelleDruckeinstellungenVerwenden2), 0);
 
-            SetPrinter(hPrinter, 2, ptrPrinterInfo, 0);
+            bool bWritten = SetPrinter(hPrinter, 2, ptrPrinterInfo, 0);
+            ClosePrinterInfo();
+            if (!bWritten)
+                throw new Exception("Unable to write printersettings");
         }
         #endregion write Printersettings
+        /// <summary>
+        /// Frees the buffer and closes the printer handle of the current call.
+        /// </summary>
+        private static void ClosePrinterInfo()
+        {
+            Marshal.FreeHGlobal(ptrPrinterInfo);
+            ptrPrinterInfo = IntPtr.Zero;
+            ClosePrinter(hPrinter);
+        }
     }
 }

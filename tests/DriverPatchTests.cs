@@ -68,6 +68,9 @@ namespace WPF_smartprinter.Tests
             Assert.Equal(10000, BitConverter.ToInt32(b, 228));
             smartPrinter_Seagull.SetStopPosition(p, -1f);
             Assert.Equal(0, BitConverter.ToInt32(Spooler.Block(p), 228));
+            smartPrinter_Seagull.SetStopPosition(p, 40f);
+            Assert.Equal(40000, BitConverter.ToInt32(Spooler.Block(p), 128));
+            Assert.Equal(40f, smartPrinter_Seagull.GetStopPosition(p));
 
             smartPrinter_Seagull.SetCutterFunction(p, 5);
             b = Spooler.Block(p);
@@ -147,6 +150,20 @@ namespace WPF_smartprinter.Tests
             Assert.StartsWith("Wrong driver", Assert.Throws<Exception>(() => TP298_Seagull.SetTemperatur(q, 1, "7.3.1")).Message);
 
             Assert.Equal("Unable to open printer connection", Assert.Throws<Exception>(() => smartPrinter_Seagull.SetVorlagenanfangAnpassung("missing", 1f)).Message);
+        }
+
+        [Fact]
+        public void EveryCall_ClosesItsPrinter()
+        {
+            string p = Spooler.Printer("closed-smart", SmartMarker, 60, 160, 260);
+            string q = Spooler.Printer("closed-tp", TP298Marker, 100, 200, 300);
+            smartPrinter_Seagull.GetStopPosition(p);
+            smartPrinter_Seagull.SetCutterFunction(p, 1);
+            TP343_Seagull.GetVorlagenanfangAnpassung(Spooler.Printer("closed-343", TP343Marker, 40, 200, 300));
+            TP298_Seagull.SetTemperatur(q, 1, "7.4");
+            Assert.Throws<Exception>(() => TP343_Seagull.SetTemperatur(q, 1));
+            Assert.Throws<Exception>(() => TP298_Seagull.GetVorlagenanfangAnpassung(p, "7.4"));
+            Assert.Equal(0, Spooler.OpenHandles());
         }
     }
 }

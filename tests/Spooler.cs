@@ -2,6 +2,10 @@ using System;
 using System.IO;
 using System.Runtime.InteropServices;
 
+// The driver patches keep their state in static fields and the stand-in counts the handles of
+// the whole run, so the tests run one after another.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace WPF_smartprinter.Tests
 {
     /// <summary>
@@ -11,6 +15,9 @@ namespace WPF_smartprinter.Tests
     {
         [DllImport("winspool.drv")]
         private static extern void winspool_folder(string path);
+
+        [DllImport("winspool.drv", EntryPoint = "winspool_open_handles")]
+        public static extern int OpenHandles();
 
         private static readonly string folder = Directory.CreateTempSubdirectory("spooler").FullName;
 

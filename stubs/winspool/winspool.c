@@ -1,18 +1,23 @@
 /* Stand-in for the Windows print spooler (winspool.drv), for the tests only.
  * Each printer is a file "<name>.cfg" in the folder set by winspool_folder(), holding the
  * printer's stored configuration block: GetPrinterA reports its size and copies it, SetPrinter
- * writes it back, OpenPrinterW fails for a printer with no file. The bytes of raw print jobs
- * (WritePrinter) are appended to "<name>.raw" beside it. */
+ * writes it back, OpenPrinterW fails for a printer with no file. As in Windows, SetPrinter needs
+ * a handle opened with PRINTER_ACCESS_ADMINISTER in the defaults. The bytes of raw print jobs
+ * (WritePrinter) are appended to "<name>.raw" beside it. winspool_open_handles() counts the
+ * handles not closed yet. */
 #include <stdint.h>
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
 
-typedef struct { char cfg[4096]; char raw[4096]; } printer;
+typedef struct { char cfg[4096]; char raw[4096]; int administer; } printer;
+typedef struct { void *datatype; void *devmode; uint32_t access; } printer_defaults;
 
 static char folder[4096] = ".";
+static int open_handles;
 
 void winspool_folder(const char *path) { snprintf(folder, sizeof folder, "%s", path); }
+int winspool_open_handles(void) { return open_handles; }
 
 static long file_size(const char *path)
 {
@@ -25,23 +30,24 @@ static long file_size(const char *path)
     return size;
 }
 
-int OpenPrinterW(const uint16_t *name, printer **handle, void *defaults)
+int OpenPrinterW(const uint16_t *name, printer **handle, const printer_defaults *defaults)
 {
     char narrow[1024];
     size_t i = 0;
     printer *p;
-    (void)defaults;
     for (; name[i] && i < sizeof narrow - 1; i++) narrow[i] = (char)name[i];
     narrow[i] = 0;
     p = calloc(1, sizeof *p);
     snprintf(p->cfg, sizeof p->cfg, "%s/%s.cfg", folder, narrow);
     snprintf(p->raw, sizeof p->raw, "%s/%s.raw", folder, narrow);
     if (file_size(p->cfg) < 0) { free(p); *handle = NULL; return 0; }
+    p->administer = defaults && (defaults->access & 0x4);
+    open_handles++;
     *handle = p;
     return 1;
 }
 
-int ClosePrinter(printer *p) { free(p); return 1; }
+int ClosePrinter(printer *p) { free(p); open_handles--; return 1; }
 
 int GetPrinterA(printer *p, int level, void *buffer, int size, int *needed)
 {
@@ -60,8 +66,10 @@ int GetPrinterA(printer *p, int level, void *buffer, int size, int *needed)
 int SetPrinter(printer *p, int level, const void *buffer, int command)
 {
     long have = file_size(p->cfg);
-    FILE *f = fopen(p->cfg, "wb");
+    FILE *f;
     (void)level; (void)command;
+    if (!p->administer) return 0;
+    f = fopen(p->cfg, "wb");
     if (!f) return 0;
     fwrite(buffer, 1, (size_t)have, f);
     fclose(f);
