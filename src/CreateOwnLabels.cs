@@ -189,8 +189,7 @@ namespace WPF_smartprinter
             ofSDS = new OpenFileDialog();
 
             ofSDS.FileName = "*.sds";
-            ofSDS.ShowDialog();
-            if (!string.IsNullOrEmpty(ofSDS.FileName))
+            if (ofSDS.ShowDialog() == true && !string.IsNullOrEmpty(ofSDS.FileName))
             {
                 sPathSettings = ofSDS.FileName;
                 tbPathtoSDS.Text = sPathSettings;
@@ -285,12 +284,19 @@ namespace WPF_smartprinter
                     // The connection belongs to the caller. It is opened here if needed and left
                     // open.
                     if (this.conn.State == ConnectionState.Closed) this.conn.Open();
+                    // A failed insert is shown and the window stays open.
                     try
                     {
                         cmd.ExecuteNonQuery();
                     }
-                    catch
+                    catch (Exception ex)
                     {
+                        MessageBox.Show(ex.Message);
+                        return;
+                    }
+                    finally
+                    {
+                        cmd.Dispose();
                     }
                     this.Close();
                 }

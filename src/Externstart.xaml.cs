@@ -110,6 +110,8 @@ namespace WPF_smartprinter
                 catch
                 {
                     MessageBox.Show("Link nicht korrekt!");
+                    Application.Current.Shutdown();
+                    return;
                 }
 
                 try
@@ -173,6 +175,8 @@ namespace WPF_smartprinter
                 catch
                 {
                     MessageBox.Show("Pfad nicht korrekt!");
+                    Application.Current.Shutdown();
+                    return;
                 }
 
                 try
@@ -211,10 +215,11 @@ namespace WPF_smartprinter
         /// </summary>
         private void DownloadFile(string sUrl, string sSave)
         {
-            WebClient client = new WebClient();
-
-            client.Proxy.Credentials = CredentialCache.DefaultCredentials;
-            client.DownloadFile(sUrl, sSave);
+            using (WebClient client = new WebClient())
+            {
+                client.Proxy.Credentials = CredentialCache.DefaultCredentials;
+                client.DownloadFile(sUrl, sSave);
+            }
         }
 
         private void Send()
@@ -246,9 +251,10 @@ namespace WPF_smartprinter
                                 sDriver = result.Split(':')[1].Trim();
                             }
 
-                            Int32 one = Convert.ToInt32(sDriver.Substring(0, 1));
-                            Int32 two = Convert.ToInt32(sDriver.Substring(2, 1));
-                            Int32 three = Convert.ToInt32(sDriver.Substring(4, 1));
+                            string[] sVersionParts = sDriver.Split('.');
+                            Int32 one = Convert.ToInt32(sVersionParts[0]);
+                            Int32 two = Convert.ToInt32(sVersionParts[1]);
+                            Int32 three = Convert.ToInt32(sVersionParts[2]);
 
                             sDriverVersionSettings = one.ToString() + "." + two.ToString() + "." + three.ToString();
 
@@ -325,7 +331,7 @@ namespace WPF_smartprinter
 
             foreach (ManagementObject SingleInfo in searchInstalledDrivers.Get())
             {
-                if (SingleInfo["Name"].ToString().Contains(sDrivername))
+                if (SingleInfo["Name"].ToString() == sDrivername)
                 {
                     sTemp = SingleInfo["DriverName"].ToString();
                 }
@@ -426,20 +432,31 @@ namespace WPF_smartprinter
             if (!string.IsNullOrEmpty(sPrinterType))
             {
                 SqlCeDataReader rdr = command.ExecuteReader();
-                while (rdr.Read())
+                try
                 {
-                    set = new Settings
+                    while (rdr.Read())
                     {
-                        sSettings = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\OBLERIO\Printer Settings\settings\" + rdr[0].ToString(),
-                        fHorizontal = Convert.ToDouble(rdr[1].ToString()),
-                        fVertical = Convert.ToDouble(rdr[2].ToString()),
-                        iHeat = Convert.ToInt32(rdr[3].ToString()),
-                        bV_Offset = Convert.ToBoolean(rdr[4].ToString())
-                    };
+                        set = new Settings
+                        {
+                            sSettings = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\OBLERIO\Printer Settings\settings\" + rdr[0].ToString(),
+                            fHorizontal = Convert.ToDouble(rdr[1].ToString()),
+                            fVertical = Convert.ToDouble(rdr[2].ToString()),
+                            iHeat = Convert.ToInt32(rdr[3].ToString()),
+                            bV_Offset = Convert.ToBoolean(rdr[4].ToString())
+                        };
+                    }
                 }
-                rdr.Close();
+                finally
+                {
+                    rdr.Close();
+                    command.Dispose();
+                    connDB.Close();
+                }
 
-                SendSettings(set);
+                if (set == null)
+                    MessageBox.Show("No settings found for '" + sMaterial + "'!");
+                else
+                    SendSettings(set);
             }
         }
 
@@ -453,8 +470,8 @@ namespace WPF_smartprinter
 
                     ssdal.Arguments = "/p \"" + sPrinter + "\" settings import \"" + selected.sSettings + "\"";
 
-                    Process LoadSettingsSDALProcess = Process.Start(ssdal);
-                    LoadSettingsSDALProcess.WaitForExit();
+                    using (Process LoadSettingsSDALProcess = Process.Start(ssdal))
+                        LoadSettingsSDALProcess.WaitForExit();
 
                     if (selected.fVertical == 0)
                         selected.fVertical = 0.1;
@@ -494,8 +511,9 @@ namespace WPF_smartprinter
                     MB.ShowDialog();
                 }
             }
-            catch
+            catch (Exception e)
             {
+                MessageBox.Show(e.Message);
             }
         }
 

@@ -151,10 +151,10 @@ namespace WPF_smartprinter
                 }
                 catch
                 {
-                    // On any failure during the swap, the new file is moved into place anyway;
-                    // this move itself throws if Settings.sdf still exists or Settings_NEW.sdf is
-                    // missing, which the outer catch reports.
-                    File.Move(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\OBLERIO\\Printer Settings\\Settings_NEW.sdf", Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\OBLERIO\\Printer Settings\\Settings.sdf");
+                    // On a failure before the new file took the place of Settings.sdf, it is moved
+                    // into place here; once it is in place, start-up goes on with it.
+                    if (!File.Exists(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\OBLERIO\\Printer Settings\\Settings.sdf"))
+                        File.Move(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\OBLERIO\\Printer Settings\\Settings_NEW.sdf", Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\OBLERIO\\Printer Settings\\Settings.sdf");
                 }
 
                 this.DataContext = new Model();
@@ -344,11 +344,11 @@ namespace WPF_smartprinter
         private string GetDriver(string sDrivername)
         {
             string sTmp = string.Empty;
-            // The last printer whose name contains the given text wins; an empty string is
-            // returned when none matches.
+            // The driver of the printer with the given name; an empty string is returned when
+            // none matches.
             foreach (ManagementObject queryObj in searchInstalledDrivers.Get())
             {
-                if (queryObj["Name"].ToString().Contains(sDrivername))
+                if (queryObj["Name"].ToString() == sDrivername)
                 {
                     sTmp = queryObj["DriverName"].ToString();
                 }
@@ -543,10 +543,10 @@ namespace WPF_smartprinter
 
                     ssdal.Arguments = "/p \"" + sPrinter + "\" settings import \"" + selected.sSettings + "\"";
 
-                    Process proc = Process.Start(ssdal);
                     // Waiting ensures the import has finished before the driver-specific settings
                     // below are applied on top of it.
-                    proc.WaitForExit();
+                    using (Process proc = Process.Start(ssdal))
+                        proc.WaitForExit();
 
                     // A vertical offset of 0 is stored as 0.1 in the Settings object after the
                     // import, so later sends of the same object use 0.1.
@@ -685,7 +685,10 @@ namespace WPF_smartprinter
                             sDriver = sDriverVersion.Split(':')[1].Trim();
                         }                            
                     }
-                    catch { }
+                    catch
+                    {
+                        sDriver = string.Empty;
+                    }
 
                     ssdal.Arguments = "/p \"" + sPrinter + "\" get PortName";
 
@@ -724,10 +727,11 @@ namespace WPF_smartprinter
 
                     try
                     {
-                        // Reads single digits at fixed positions, e.g. "7.3.1" gives i1 7, i2 3,
-                        // i3 1; a two-digit part such as "10.2" is misread.
-                        int i1 = Convert.ToInt32(sDriver.Substring(0, 1));
-                        int i2 = Convert.ToInt32(sDriver.Substring(2, 1));
+                        // Reads the parts between the dots, e.g. "7.3.1" gives i1 7, i2 3, i3 1
+                        // and "10.2" gives i1 10, i2 2.
+                        string[] sVersionParts = sDriver.Split('.');
+                        int i1 = Convert.ToInt32(sVersionParts[0]);
+                        int i2 = Convert.ToInt32(sVersionParts[1]);
 
                         int i3 = -1;
                         
@@ -735,7 +739,7 @@ namespace WPF_smartprinter
                         {
                             // A missing third part leaves i3 at -1, giving a two-part version
                             // string such as "7.3".
-                            i3 = Convert.ToInt32(sDriver.Substring(4, 1)); 
+                            i3 = Convert.ToInt32(sVersionParts[2]);
                         }
                         catch { }
 
@@ -749,14 +753,14 @@ namespace WPF_smartprinter
                         }
 
 
-                        // Major versions below 7 and minors below 3 only show a message; the label
-                        // list is still loaded.
+                        // Major versions below 7 and versions 7.0 to 7.2 only show a message; the
+                        // label list is still loaded.
                         if (i1 < 7)
                         {
                             MessageBox.Show("Import only for Seagull Drivers! (http://www.vendor.example/printer)");
                         }
 
-                        else if (i2 < 3)
+                        else if (i1 == 7 && i2 < 3)
                         {
                             MessageBox.Show("Driver not supported! Please update driver! (http://www.vendor.example/printer)");
                         }
@@ -942,6 +946,7 @@ namespace WPF_smartprinter
             // message, so edited offsets reach the printer at once.
             if (!string.IsNullOrEmpty(lastSendedArtNo))
             {
+                lastSended = null;
                 foreach (Settings test in ((Model)this.DataContext).SettingsList)
                 {
                     if (test.sArtNo == lastSendedArtNo)
@@ -982,15 +987,16 @@ namespace WPF_smartprinter
         {
             saveFileDialog1.AddExtension = true;
             saveFileDialog1.Filter = "(*.sds)|*.sds";
-            saveFileDialog1.ShowDialog();
+            if (saveFileDialog1.ShowDialog() != true)
+                return;
             string sFile = saveFileDialog1.FileName;
 
             if (!string.IsNullOrEmpty(sFile))
             {
                 // The success message waits until ssdal has written the file.
                 ssdal.Arguments = "/p \"" + sPrinter + "\" settings export \"" + sFile + "\"";
-                Process proc = Process.Start(ssdal);
-                proc.WaitForExit();
+                using (Process proc = Process.Start(ssdal))
+                    proc.WaitForExit();
 
                 MBox box = new MBox("", sMessageExportOKText, "OK");
                 box.ShowDialog();
@@ -1136,7 +1142,7 @@ namespace WPF_smartprinter
             else
             {
                 // With no update available, the dialog shows only its cancel-side button.
-                MBoxUpdate box4 = new MBoxUpdate(sButtonCancelText, sMessageUpdateActualVersionText, sButtonOKText, sButtonOKText);
+                MBoxUpdate box4 = new MBoxUpdate(sMessageUpdateNoText, sMessageUpdateActualVersionText, sButtonOKText, sButtonOKText);
                 box4.btnUpdateOK.Visibility = System.Windows.Visibility.Hidden;
                 box4.ShowDialog();
             }

@@ -357,10 +357,13 @@ namespace WPF_smartprinter
 
         private void tbHor_TextChanged(object sender, TextChangedEventArgs e)
         {
+            // The text is written back only when the value was clamped, so a decimal separator
+            // being typed stays in the box.
             if (Double.TryParse(tbHor.Text, out tmpHorizontal))
             {
                 Horizontal = tmpHorizontal;
-                tbHor.Text = Horizontal.ToString();
+                if (Horizontal != tmpHorizontal)
+                    tbHor.Text = Horizontal.ToString();
             }
         }
 
@@ -369,7 +372,8 @@ namespace WPF_smartprinter
             if (Double.TryParse(tbVer.Text, out tmpVertical))
             {
                 Vertical = tmpVertical;
-                tbVer.Text = Vertical.ToString();
+                if (Vertical != tmpVertical)
+                    tbVer.Text = Vertical.ToString();
             }
         }
 
@@ -387,7 +391,8 @@ namespace WPF_smartprinter
             if (Double.TryParse(tbStopPos.Text, out tmpStopPos))
             {
                 StopPosition = tmpStopPos;
-                tbStopPos.Text = StopPosition.ToString();
+                if (StopPosition != tmpStopPos)
+                    tbStopPos.Text = StopPosition.ToString();
             }
         }
 
@@ -420,26 +425,32 @@ namespace WPF_smartprinter
 
             SqlCeDataReader reader = cmd.ExecuteReader();
 
-            while (reader.Read())
+            try
             {
-                Horizontal = Convert.ToDouble( reader[2], provider);
-                Vertical = Convert.ToDouble( reader[3], provider );
-                Heat = Convert.ToInt32( reader[5], provider );
-                iID = Convert.ToInt32( reader[0]);
-                StopPosition = Convert.ToDouble( reader[7], provider );
-                Cut = Convert.ToBoolean(Convert.ToInt32( reader[8]));
-                 isCuttable = Convert.ToBoolean(Convert.ToInt32( reader[9]));
-                 hasStopPos = Convert.ToBoolean(Convert.ToInt32( reader[10]));
-                
-                tbVer.Text = Vertical.ToString();
-                tbHor.Text = Horizontal.ToString();
-                tbHeat.Text = Heat.ToString();
-                tbStopPos.Text = StopPosition.ToString();
-                cbCut.IsChecked = Cut;
-                 
+                while (reader.Read())
+                {
+                    Horizontal = Convert.ToDouble( reader[2], provider);
+                    Vertical = Convert.ToDouble( reader[3], provider );
+                    Heat = Convert.ToInt32( reader[5], provider );
+                    iID = Convert.ToInt32( reader[0]);
+                    StopPosition = Convert.ToDouble( reader[7], provider );
+                    Cut = Convert.ToBoolean(Convert.ToInt32( reader[8]));
+                     isCuttable = Convert.ToBoolean(Convert.ToInt32( reader[9]));
+                     hasStopPos = Convert.ToBoolean(Convert.ToInt32( reader[10]));
+                    
+                    tbVer.Text = Vertical.ToString();
+                    tbHor.Text = Horizontal.ToString();
+                    tbHeat.Text = Heat.ToString();
+                    tbStopPos.Text = StopPosition.ToString();
+                    cbCut.IsChecked = Cut;
+                     
+                }
             }
-
-            reader.Close();
+            finally
+            {
+                reader.Close();
+                cmd.Dispose();
+            }
         }
 
         // Sub button1_Click:
@@ -512,11 +523,20 @@ namespace WPF_smartprinter
             // --
 
             // Execute Query:
+            // A failed update is shown and the dialog stays open, so nothing unsaved is handed back.
             try
             {
                 cmd.ExecuteNonQuery();
             }
-            catch { }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+                return;
+            }
+            finally
+            {
+                cmd.Dispose();
+            }
 
             this.DialogResult = true;
 

@@ -41,6 +41,9 @@ namespace WPF_smartprinter
 
             try
             {
+                // A failed download is reported, not an archive left from an earlier one opened.
+                if (e.Error != null)
+                    throw e.Error;
                 using (Ionic.Zip.ZipFile zip = Ionic.Zip.ZipFile.Read(System.IO.Path.GetTempPath() + "Printer_Settings.zip"))
                 {
                     foreach (Ionic.Zip.ZipEntry entry in zip)
@@ -53,12 +56,17 @@ namespace WPF_smartprinter
                 System.Diagnostics.Process.Start(System.IO.Path.GetTempPath() + B);
                 Application.Current.Shutdown();
             }
-            catch { }
+            catch (Exception ex)
+            {
+                pgDown.Visibility = Visibility.Hidden;
+                lblProg.Visibility = Visibility.Hidden;
+                MessageBox.Show(ex.Message);
+            }
         }
 
         private void webClient_DownloadProgressChanged(object sender, System.Net.DownloadProgressChangedEventArgs e)
         {
-            pgDown.Value++;
+            pgDown.Value = e.ProgressPercentage;
             lblProg.Content = (e.BytesReceived / 1024).ToString() + "/" + (e.TotalBytesToReceive / 1024).ToString() + " kByte";
             pgDown.UpdateLayout();
             lblProg.UpdateLayout();

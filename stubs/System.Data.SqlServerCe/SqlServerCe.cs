@@ -95,6 +95,8 @@ namespace System.Data.SqlServerCe
         public SqlCeDataReader ExecuteReader() { return new SqlCeDataReader(inner.ExecuteReader()); }
 
         public int ExecuteNonQuery() { return inner.ExecuteNonQuery(); }
+
+        public void Dispose() { inner.Dispose(); }
     }
 
     public class SqlCeDataReader
