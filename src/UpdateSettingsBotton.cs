@@ -60,13 +60,13 @@ namespace WPF_smartprinter
 
             LoadBorder(sArtNo, sPrinter);
 
-            if (!isCuttable) //  WPF-109
+            if (!isCuttable)
             {
                 lblCut.Visibility = Visibility.Hidden;
                 cbCut.Visibility = Visibility.Hidden;
             }
 
-            if (!hasStopPos) //  WPF-109
+            if (!hasStopPos)
             {
                 lblStopPos.IsEnabled = false;
                 tbStopPos.IsEnabled = false;
@@ -210,7 +210,7 @@ namespace WPF_smartprinter
             }
         }
 
-        public double StopPosition // WPF-109
+        public double StopPosition
         {
             get
             {
@@ -386,7 +386,7 @@ namespace WPF_smartprinter
             }
         }
 
-        private void tbStopPos_TextChanged(object sender, TextChangedEventArgs e) // WPF-109
+        private void tbStopPos_TextChanged(object sender, TextChangedEventArgs e)
         {
             if (Double.TryParse(tbStopPos.Text, out tmpStopPos))
             {
@@ -493,7 +493,7 @@ namespace WPF_smartprinter
                 Cut = false;
             }
 
-            if (Double.TryParse(tbStopPos.Text, NumberStyles.Float, convert.NumberFormat, out tmpStopPos)) // WPF-109
+            if (Double.TryParse(tbStopPos.Text, NumberStyles.Float, convert.NumberFormat, out tmpStopPos))
             {
                 StopPosition = tmpStopPos;
                 tbStopPos.Text = StopPosition.ToString();
@@ -509,7 +509,7 @@ namespace WPF_smartprinter
             cmd.Parameters.Add("@Versatz_H", System.Data.SqlDbType.Float);
             cmd.Parameters.Add("@Versatz_V", System.Data.SqlDbType.Float);
             cmd.Parameters.Add("@Heat", System.Data.SqlDbType.Int);
-            cmd.Parameters.Add("@StopPos",System.Data.SqlDbType.Float);  // WPF-109
+            cmd.Parameters.Add("@StopPos",System.Data.SqlDbType.Float);
             cmd.Parameters.Add("@Cut", System.Data.SqlDbType.Int);
             cmd.Parameters.Add("@ID", System.Data.SqlDbType.Int);
           
@@ -517,8 +517,8 @@ namespace WPF_smartprinter
             cmd.Parameters[0].Value = Horizontal;
             cmd.Parameters[1].Value = Vertical;
             cmd.Parameters[2].Value = Heat;
-            cmd.Parameters[3].Value = StopPosition; // WPF-109
-            cmd.Parameters[4].Value = Cut; // WPF-109
+            cmd.Parameters[3].Value = StopPosition;
+            cmd.Parameters[4].Value = Cut;
             cmd.Parameters[5].Value = iID;
             // --
 
