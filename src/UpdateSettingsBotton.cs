@@ -54,8 +54,6 @@ namespace WPF_smartprinter
 
             conn = connDB;
 
-            InitializeComponent();
-
             GlobalizeApp();
 
             LoadBorder(sArtNo, sPrinter);

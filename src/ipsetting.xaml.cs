@@ -36,7 +36,6 @@ namespace WPF_smartprinter
             reference = refWin;
             Sett = new WPF_smartprinter.Properties.Settings();
             sPrinterName = sPrinter;
-            InitializeComponent();
             // SetValues must run after InitializeComponent because it writes to the named
             // controls. Its Text assignments pass through tb_TextChanged, and setting IsChecked
             // raises the Checked handlers that enable or disable the boxes.
