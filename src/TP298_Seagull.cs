@@ -46,8 +46,8 @@ namespace WPF_smartprinter
         /// The limits are narrower than those of the other model. The value is stored in
         /// thousandths, so 9.9 becomes 9900.
         /// </summary>
-        static Single fMinValue = (Single)(-9.9);
-        static Single fMaxValue = (Single)9.9;
+        static Single fMinValue = -9.9f;
+        static Single fMaxValue = 9.9f;
 
         static Int32 iPosValue1 = -1;
         static Int32 iPosValue2 = -1;
@@ -66,7 +66,7 @@ namespace WPF_smartprinter
         {
             // The read path is the same as for the other model: ask for the size, allocate, read,
             // then search for the marker.
-            nRet = Convert.ToInt32(OpenPrinter(PrinterName, ref hPrinter, (int)0));
+            nRet = Convert.ToInt32(OpenPrinter(PrinterName, ref hPrinter, 0));
 
             if (nRet == 0)
             {
@@ -109,7 +109,7 @@ namespace WPF_smartprinter
             bytearray[1] = byteValue1;
             Int16 iDot = BitConverter.ToInt16(bytearray, 0);
 
-            float Value = (float)Math.Round(((float) iDot   / (float) 1000),1);
+            float Value = (float)Math.Round(iDot / 1000f, 1);
 
             ClosePrinterInfo();
             return Value;
@@ -282,10 +282,10 @@ namespace WPF_smartprinter
         public static void SetTemperatur(string PrinterName, int iTemperatur, string sDriverVersion)
         {
             // Heat here is signed, in the range -10..10, and stored as a little-endian Int32.
-            if (iTemperatur < (Single)(-10))
-                iTemperatur = (Int32)(-10);
-            if (iTemperatur > (Single)10)
-                iTemperatur = (Int32)10;
+            if (iTemperatur < -10)
+                iTemperatur = -10;
+            if (iTemperatur > 10)
+                iTemperatur = 10;
 
             byte[] iValue = new byte[4];
             // This builds the two's-complement bytes by hand. For example, -3 gives 253, 255, 255,

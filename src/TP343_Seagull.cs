@@ -60,7 +60,7 @@ namespace WPF_smartprinter
         /// </summary>
         public static float GetVorlagenanfangAnpassung(string PrinterName)
         {
-            nRet = (long)Convert.ToInt32(OpenPrinter(PrinterName, ref hPrinter, 0));
+            nRet = Convert.ToInt32(OpenPrinter(PrinterName, ref hPrinter, 0));
             if (nRet == 0)
             {
                 throw new Exception("Unable to open printer connection");
@@ -100,7 +100,7 @@ namespace WPF_smartprinter
             Int16 iValue = BitConverter.ToInt16(bytes, 0);
 
             ClosePrinterInfo();
-            return (float)Math.Round((double)((float)iValue / 1000f), 1);
+            return (float)Math.Round(iValue / 1000f, 1);
         }
         
         private static void GetDataIndex()
@@ -113,22 +113,22 @@ namespace WPF_smartprinter
             iPosValue1 = -1;
             iPosValue2 = -1;
             iPosTemperaturValue1 = -1;
-            Int32 iCount1 = 0;
+            Int32 nFound = 0;
          
             // Any read exception is swallowed, so positions found before the failure stay set and
             // the rest stay -1; callers treat iPosValue1 == -1 as the wrong driver.
             try
             {
                 // Scans for the marker bytes 115,115,115,116,?,99; the fifth byte is not compared.
-                // The bound keeps every read of i1+5 inside the buffer.
-                for (int i1 = 0; i1 < (nBytesNeeded - 6); i1++)
+                // The bound keeps every read of iPos+5 inside the buffer.
+                for (int iPos = 0; iPos < (nBytesNeeded - 6); iPos++)
                 {
-                    Byte b1 = Marshal.ReadByte(ptrPrinterInfo, i1);
-                    Byte b2 = Marshal.ReadByte(ptrPrinterInfo, i1 + 1);
-                    Byte b3 = Marshal.ReadByte(ptrPrinterInfo, i1 + 2);
-                    Byte b4 = Marshal.ReadByte(ptrPrinterInfo, i1 + 3);
-                    Byte b5 = Marshal.ReadByte(ptrPrinterInfo, i1 + 4);
-                    Byte b6 = Marshal.ReadByte(ptrPrinterInfo, i1 + 5);
+                    Byte b1 = Marshal.ReadByte(ptrPrinterInfo, iPos);
+                    Byte b2 = Marshal.ReadByte(ptrPrinterInfo, iPos + 1);
+                    Byte b3 = Marshal.ReadByte(ptrPrinterInfo, iPos + 2);
+                    Byte b4 = Marshal.ReadByte(ptrPrinterInfo, iPos + 3);
+                    Byte b5 = Marshal.ReadByte(ptrPrinterInfo, iPos + 4);
+                    Byte b6 = Marshal.ReadByte(ptrPrinterInfo, iPos + 5);
 
                     if ((b1 == 115) && //sstct
                         (b2 == 115) &&
@@ -136,24 +136,24 @@ namespace WPF_smartprinter
                         (b4 == 116) &&
                         (b6 == 99))
                     {
-                        // The first match (iCount1 == 0) is skipped; only the second and third
+                        // The first match (nFound == 0) is skipped; only the second and third
                         // matches set positions, and the scan stops after the third.
-                        if (iCount1 == 1)
+                        if (nFound == 1)
                         {
                             // The fields sit at fixed distances before the marker: value 12 bytes
                             // back, flag 4 back, heat 60 back. A marker at 500 gives value 488,
                             // flag 496, heat 440.
-                            iPosValue1 = i1 - 12;
-                            iPosFlagAktuelleDruckeinstellungenVerwenden1 = i1 - 4; //sstct
-                            iPosTemperaturValue1 = i1 - 60;
+                            iPosValue1 = iPos - 12;
+                            iPosFlagAktuelleDruckeinstellungenVerwenden1 = iPos - 4; //sstct
+                            iPosTemperaturValue1 = iPos - 60;
                         }
-                        if (iCount1 == 2)
+                        if (nFound == 2)
                         {
-                            iPosValue2 = i1 - 12;
-                            iPosFlagAktuelleDruckeinstellungenVerwenden2 = i1 - 4; //sstct
+                            iPosValue2 = iPos - 12;
+                            iPosFlagAktuelleDruckeinstellungenVerwenden2 = iPos - 4; //sstct
                         }
-                        iCount1++;
-                        if (iCount1 == 3)
+                        nFound++;
+                        if (nFound == 3)
                         {
                             break;
                         }
@@ -176,10 +176,10 @@ namespace WPF_smartprinter
 
             // After clamping to ±10.2 the scaled value reaches at most ±10200, which fits Int16.
             // The cast truncates, so 1.2345 is stored as 1234.
-            Int16 value = (Int16)((float)fValue * 1000f);
+            Int16 value = (Int16)(fValue * 1000f);
             Byte[] bytes = BitConverter.GetBytes(value);
            
-            nRet = (long)Convert.ToInt32(OpenPrinter(PrinterName, ref hPrinter, ref pdAllAccess));
+            nRet = Convert.ToInt32(OpenPrinter(PrinterName, ref hPrinter, ref pdAllAccess));
             if (nRet == 0)
             {
                 throw new Exception("Unable to open printer connection");
@@ -276,7 +276,7 @@ namespace WPF_smartprinter
 
             Byte b1 = (Byte)iTemperatur;
 
-            nRet = (long)Convert.ToInt32(OpenPrinter(PrinterName, ref hPrinter, ref pdAllAccess));
+            nRet = Convert.ToInt32(OpenPrinter(PrinterName, ref hPrinter, ref pdAllAccess));
             if (nRet == 0)
             {
                 throw new Exception("Unable to open printer connection");

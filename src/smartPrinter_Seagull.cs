@@ -46,8 +46,8 @@ namespace WPF_smartprinter
         /// Limits for the print start offset in the same unit the caller passes; the value is
         /// stored times 1000, so 10.2 becomes 10200.
         /// </summary>
-        static Single fMinValue = (Single)(-10.2);
-        static Single fMaxValue = (Single)10.2;
+        static Single fMinValue = -10.2f;
+        static Single fMaxValue = 10.2f;
 
         /// <summary>
         /// Byte offsets into the buffer that GetDataIndex fills. Each is -1 until the marker is
@@ -76,7 +76,7 @@ namespace WPF_smartprinter
         {
             // The last argument is 0, so no PRINTER_DEFAULTS is passed and the printer opens with
             // the default access rights.
-            nRet = Convert.ToInt32(OpenPrinter(PrinterName, ref hPrinter, (int)0));
+            nRet = Convert.ToInt32(OpenPrinter(PrinterName, ref hPrinter, 0));
 
             if (nRet == 0)
             {
@@ -127,7 +127,7 @@ namespace WPF_smartprinter
 
             // The result is rounded to one decimal, so finer values set through the setter come
             // back rounded.
-            float Value = (float)Math.Round(((float) iDot   / (float) 1000),1);
+            float Value = (float)Math.Round(iDot / 1000f, 1);
 
             ClosePrinterInfo();
             return Value;
@@ -135,7 +135,7 @@ namespace WPF_smartprinter
 
         public static float GetStopPosition(string PrinterName) 
         {
-            nRet = Convert.ToInt32(OpenPrinter(PrinterName, ref hPrinter, (int)0));
+            nRet = Convert.ToInt32(OpenPrinter(PrinterName, ref hPrinter, 0));
 
             if (nRet == 0)
             {
@@ -178,7 +178,7 @@ namespace WPF_smartprinter
             bytearray[1] = byteValue1;
             UInt16 iDot = BitConverter.ToUInt16(bytearray, 0);
 
-            float Value = (float)Math.Round(((float)iDot / (float)1000), 1);
+            float Value = (float)Math.Round(iDot / 1000f, 1);
 
             ClosePrinterInfo();
             return Value;
@@ -273,7 +273,7 @@ namespace WPF_smartprinter
                 throw new Exception("Unable to open printer connection");
             }
 
-            bool bRes = GetPrinter(hPrinter, 2, IntPtr.Zero, 0, out nBytesNeeded);
+            GetPrinter(hPrinter, 2, IntPtr.Zero, 0, out nBytesNeeded);
 
             if (nBytesNeeded <= 0)
             {
@@ -352,10 +352,10 @@ namespace WPF_smartprinter
         {
             // The stop position is clamped to 0..40 before it is scaled by 1000. For example, 10
             // is stored as 10000.
-            if (fValue < (Single)0.0)
-                fValue = (Single)0.0;
-            if (fValue > (Single)40)
-                fValue = (Single)40;
+            if (fValue < 0)
+                fValue = 0;
+            if (fValue > 40)
+                fValue = 40;
 
             // 40 gives 40000, past Int16, so the value is scaled into an Int32.
             int iValue1 = (int)(fValue * 1000);
@@ -442,12 +442,10 @@ namespace WPF_smartprinter
         /// </summary>
         public static void SetTemperatur(string PrinterName, int iTemperatur)
         {
-            // The comparison against Single converts the int to float and then clamps to the
-            // integer limits.
-            if (iTemperatur < (Single)0)
-                iTemperatur = (Int32)0;
-            if (iTemperatur > (Single)19)
-                iTemperatur = (Int32)19;
+            if (iTemperatur < 0)
+                iTemperatur = 0;
+            if (iTemperatur > 19)
+                iTemperatur = 19;
 
             byte iValue1 = (byte)iTemperatur;
 
