@@ -117,8 +117,6 @@ namespace WPF_smartprinter
 
                 try
                 {
-                    System.Reflection.Assembly assembly = System.Reflection.Assembly.GetExecutingAssembly();
-                    Version actVersion = assembly.GetName().Version;
                     // When a new database is delivered, Settings.sdf becomes Settings_OLD.sdf and
                     // Settings_NEW.sdf takes its place; user offsets and own labels are then
                     // carried over and the old file removed. The order matters: the old file must
@@ -185,10 +183,10 @@ namespace WPF_smartprinter
                     // loading does not trigger a printer query or a send; they are attached again
                     // after the try block.
                     listBoxPrinter.SelectionChanged -= new SelectionChangedEventHandler(listBoxPrinter_SelectionChanged);
-                    listView1.SelectionChanged -= new SelectionChangedEventHandler(lisView1_SelectionChanged);
+                    listView1.SelectionChanged -= new SelectionChangedEventHandler(listView1_SelectionChanged);
                                     
                     searchInstalledDrivers = new ManagementObjectSearcher("Select * From Win32_Printer");
-                    ModelPrinter d = new ModelPrinter();
+                    ModelPrinter printers = new ModelPrinter();
                     foreach (ManagementObject queryObj in searchInstalledDrivers.Get())
                     {
                         // Only printers whose driver name matches one of the supported families
@@ -198,14 +196,14 @@ namespace WPF_smartprinter
                             // Names are padded with two spaces for display;
                             // listBoxPrinter_SelectionChanged trims them back before passing the
                             // name to ssdal.
-                            d.PrinterList.Add(new Printer() { Name = "  " + queryObj["Name"].ToString(), Drucker = queryObj["DriverName"].ToString(), isChecked = false });
+                            printers.PrinterList.Add(new Printer() { Name = "  " + queryObj["Name"].ToString(), Drucker = queryObj["DriverName"].ToString(), isChecked = false });
                             // iPrinterStatus is overwritten per match, so it holds the status of
                             // the last matching printer only.
                             iPrinterStatus = Convert.ToInt32(queryObj["PrinterStatus"]);
                         }
                     }
 
-                    listBoxPrinter.ItemsSource = d.PrinterList;
+                    listBoxPrinter.ItemsSource = printers.PrinterList;
 
                     // ssdal.exe is reused for every call with only Arguments changed; output is
                     // redirected so version and port lines can be parsed.
@@ -219,8 +217,8 @@ namespace WPF_smartprinter
                     //Check Driverfiles
                     if (this.listBoxPrinter.Items.Count == 0)
                     {
-                        MBoxErr box5 = new MBoxErr(sMessageNoDriverCaption, sMessageNoDriverText, sMessageNoDriverButton);
-                        box5.ShowDialog();
+                        MBoxErr box = new MBoxErr(sMessageNoDriverCaption, sMessageNoDriverText, sMessageNoDriverButton);
+                        box.ShowDialog();
                     }
                     
                     this.listBoxPrinter.SelectedIndex = -1;
@@ -231,7 +229,7 @@ namespace WPF_smartprinter
                     MessageBox.Show(ex.Message + ex.StackTrace);
                 }
 
-                listView1.SelectionChanged += new SelectionChangedEventHandler(lisView1_SelectionChanged);
+                listView1.SelectionChanged += new SelectionChangedEventHandler(listView1_SelectionChanged);
                 listBoxPrinter.SelectionChanged += new SelectionChangedEventHandler(listBoxPrinter_SelectionChanged);
             }
             catch (Exception ex)
@@ -341,20 +339,20 @@ namespace WPF_smartprinter
 
         #region Globalization
 
-        private string GetDriver(string sDrivername)
+        private string GetDriver(string sPrinterName)
         {
-            string sTmp = string.Empty;
+            string sDriverName = string.Empty;
             // The driver of the printer with the given name; an empty string is returned when
             // none matches.
             foreach (ManagementObject queryObj in searchInstalledDrivers.Get())
             {
-                if (queryObj["Name"].ToString() == sDrivername)
+                if (queryObj["Name"].ToString() == sPrinterName)
                 {
-                    sTmp = queryObj["DriverName"].ToString();
+                    sDriverName = queryObj["DriverName"].ToString();
                 }
 
             }
-            return sTmp;
+            return sDriverName;
         }
 
         private void GlobalizeApp()
@@ -557,7 +555,7 @@ namespace WPF_smartprinter
                         // When bV_Offset is set, the vertical offset is already carried in the
                         // file, so the driver adjustment is reset to 0.
                         if (selected.bV_Offset)
-                            TP343_Seagull.SetVorlagenanfangAnpassung(sPrinter, (float)0.0);
+                            TP343_Seagull.SetVorlagenanfangAnpassung(sPrinter, 0);
                         else
                             TP343_Seagull.SetVorlagenanfangAnpassung(sPrinter, (float)selected.fVertical);
 
@@ -567,7 +565,7 @@ namespace WPF_smartprinter
                     {
 
                         if (selected.bV_Offset)
-                            smartPrinter_Seagull.SetVorlagenanfangAnpassung(sPrinter, (float)0.0);
+                            smartPrinter_Seagull.SetVorlagenanfangAnpassung(sPrinter, 0);
                         else
                             smartPrinter_Seagull.SetVorlagenanfangAnpassung(sPrinter, (float)selected.fVertical);
 
@@ -586,14 +584,14 @@ namespace WPF_smartprinter
                     if (sPrinterType == "TP298")
                     {
                         if (selected.bV_Offset)
-                            TP298_Seagull.SetVorlagenanfangAnpassung(sPrinter, (float)0.0,sDriverVersionSettings);
+                            TP298_Seagull.SetVorlagenanfangAnpassung(sPrinter, 0,sDriverVersionSettings);
                         else
                             TP298_Seagull.SetVorlagenanfangAnpassung(sPrinter, (float)selected.fVertical, sDriverVersionSettings);
 
                         TP298_Seagull.SetTemperatur(sPrinter, selected.iHeat, sDriverVersionSettings);
                     }
 
-                    MBox box3 = new MBox(sMessageImportOKCaption, sMessageImportOKText, sMessageImportOKButton);
+                    MBox box = new MBox(sMessageImportOKCaption, sMessageImportOKText, sMessageImportOKButton);
 
                     // The sent article number is saved so it survives restarts and can be resent
                     // after offsets are edited.
@@ -603,12 +601,12 @@ namespace WPF_smartprinter
                     writeLast.Close();
 
                     if (bMess)
-                        box3.ShowDialog();
+                        box.ShowDialog();
                 }
                 else
                 {
-                    MBoxErr box2 = new MBoxErr("Warning", "File '" + selected.sSettings + "' missing, Import aborted!", "OK");
-                    box2.ShowDialog();
+                    MBoxErr box = new MBoxErr("Warning", "File '" + selected.sSettings + "' missing, Import aborted!", "OK");
+                    box.ShowDialog();
                 }
             }
             catch (Exception ex)
@@ -727,40 +725,40 @@ namespace WPF_smartprinter
 
                     try
                     {
-                        // Reads the parts between the dots, e.g. "7.3.1" gives i1 7, i2 3, i3 1
-                        // and "10.2" gives i1 10, i2 2.
+                        // Reads the parts between the dots, e.g. "7.3.1" gives 7, 3, 1 and "10.2"
+                        // gives 10, 2.
                         string[] sVersionParts = sDriver.Split('.');
-                        int i1 = Convert.ToInt32(sVersionParts[0]);
-                        int i2 = Convert.ToInt32(sVersionParts[1]);
+                        int iMajor = Convert.ToInt32(sVersionParts[0]);
+                        int iMinor = Convert.ToInt32(sVersionParts[1]);
 
-                        int i3 = -1;
+                        int iBuild = -1;
                         
                         try
                         {
-                            // A missing third part leaves i3 at -1, giving a two-part version
+                            // A missing third part leaves iBuild at -1, giving a two-part version
                             // string such as "7.3".
-                            i3 = Convert.ToInt32(sVersionParts[2]);
+                            iBuild = Convert.ToInt32(sVersionParts[2]);
                         }
                         catch { }
 
-                        if(i3 == -1)
+                        if(iBuild == -1)
                         {
-                            sDriverVersionSettings = i1.ToString() + "." + i2.ToString();
+                            sDriverVersionSettings = iMajor.ToString() + "." + iMinor.ToString();
                         }
                         else
                         {
-                            sDriverVersionSettings = i1.ToString() + "." + i2.ToString() + "." + i3.ToString();
+                            sDriverVersionSettings = iMajor.ToString() + "." + iMinor.ToString() + "." + iBuild.ToString();
                         }
 
 
                         // Major versions below 7 and versions 7.0 to 7.2 only show a message; the
                         // label list is still loaded.
-                        if (i1 < 7)
+                        if (iMajor < 7)
                         {
                             MessageBox.Show("Import only for Seagull Drivers! (http://www.vendor.example/printer)");
                         }
 
-                        else if (i1 == 7 && i2 < 3)
+                        else if (iMajor == 7 && iMinor < 3)
                         {
                             MessageBox.Show("Driver not supported! Please update driver! (http://www.vendor.example/printer)");
                         }
@@ -929,8 +927,6 @@ namespace WPF_smartprinter
                         if (i == iSelectedExpander)
                         {
                             DependencyObject dest = VisualTreeHelper.GetChild(tmpStack, i);
-                            int xCount = VisualTreeHelper.GetChildrenCount(dest);
-
                             Expander child = (Expander)VisualTreeHelper.GetChild(dest, 0);
                             child.IsExpanded = true;
                         }
@@ -947,10 +943,10 @@ namespace WPF_smartprinter
             if (!string.IsNullOrEmpty(lastSendedArtNo))
             {
                 lastSended = null;
-                foreach (Settings test in ((Model)this.DataContext).SettingsList)
+                foreach (Settings item in ((Model)this.DataContext).SettingsList)
                 {
-                    if (test.sArtNo == lastSendedArtNo)
-                        lastSended = test;
+                    if (item.sArtNo == lastSendedArtNo)
+                        lastSended = item;
                 }
                 
                 if(lastSended != null)
@@ -1032,7 +1028,7 @@ namespace WPF_smartprinter
             }
         }
 
-        private void lisView1_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        private void listView1_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             GetSelected();
         }
@@ -1066,17 +1062,17 @@ namespace WPF_smartprinter
 
             // The expander sits in a group item inside the items panel; two parents up is that
             // panel, whose children are the groups.
-            DependencyObject dpo1 = VisualTreeHelper.GetParent(tmpExpander);
-            DependencyObject dpo2 = VisualTreeHelper.GetParent(dpo1);
+            DependencyObject groupItem = VisualTreeHelper.GetParent(tmpExpander);
+            DependencyObject itemsPanel = VisualTreeHelper.GetParent(groupItem);
 
-            tmpStack = (StackPanel)dpo2;
+            tmpStack = (StackPanel)itemsPanel;
 
             // Only one group stays open: all others collapse and the index of this one is
             // remembered so it can be reopened after a reload.
-            for (int i = 0; i < VisualTreeHelper.GetChildrenCount(dpo2); i++)
+            for (int i = 0; i < VisualTreeHelper.GetChildrenCount(itemsPanel); i++)
             {
-                DependencyObject dest = VisualTreeHelper.GetChild(dpo2, i);
-                if (dest != dpo1)
+                DependencyObject dest = VisualTreeHelper.GetChild(itemsPanel, i);
+                if (dest != groupItem)
                 {
                     try
                     {
@@ -1136,15 +1132,15 @@ namespace WPF_smartprinter
 
             if (HelperClass.CheckUpdate(actVersion,out serverVersion))
             {                
-                MBoxUpdate box4 = new MBoxUpdate(sMessageUpdateYesText, sMessageUpdateNewVersionText, sButtonOKText, sButtonCancelText);
-                box4.ShowDialog();
+                MBoxUpdate box = new MBoxUpdate(sMessageUpdateYesText, sMessageUpdateNewVersionText, sButtonOKText, sButtonCancelText);
+                box.ShowDialog();
             }
             else
             {
                 // With no update available, the dialog shows only its cancel-side button.
-                MBoxUpdate box4 = new MBoxUpdate(sMessageUpdateNoText, sMessageUpdateActualVersionText, sButtonOKText, sButtonOKText);
-                box4.btnUpdateOK.Visibility = System.Windows.Visibility.Hidden;
-                box4.ShowDialog();
+                MBoxUpdate box = new MBoxUpdate(sMessageUpdateNoText, sMessageUpdateActualVersionText, sButtonOKText, sButtonOKText);
+                box.btnUpdateOK.Visibility = System.Windows.Visibility.Hidden;
+                box.ShowDialog();
             }
         }
 
@@ -1185,8 +1181,6 @@ namespace WPF_smartprinter
                     if (i == iSelectedExpander)
                     {
                         DependencyObject dest = VisualTreeHelper.GetChild(tmpStack, i);
-                        int xCount = VisualTreeHelper.GetChildrenCount(dest);
-
                         Expander child = (Expander)VisualTreeHelper.GetChild(dest, 0);
                         child.IsExpanded = true;
                     }
@@ -1207,26 +1201,24 @@ namespace WPF_smartprinter
         {
             Button btn = (Button)sender;
             String sArtNo = btn.Tag.ToString();
-            // This local hides the field sPrinter and holds the printer type for the dialog, not
-            // the printer name.
-            String sPrinter = sPrinterType;
-            if (sPrinter == "TP345")
+            String sDrucker = sPrinterType;
+            if (sDrucker == "TP345")
             {
-                sPrinter = "TP343";
+                sDrucker = "TP343";
             }
 
             Settings tmpSettings = null;
             // The last item with a matching article number is used; tmpSettings stays null if none
             // matches.
-            foreach (Settings test in ((Model)this.DataContext).SettingsList)
+            foreach (Settings item in ((Model)this.DataContext).SettingsList)
             {
-                if (test.sArtNo == sArtNo)
+                if (item.sArtNo == sArtNo)
                 {
-                    tmpSettings = test;
+                    tmpSettings = item;
                 }
             }
 
-            UpdateSettingsBotton dialog = new UpdateSettingsBotton(sLocale, strResourcesPath, connDB, iLanguage_ID.ToString(), sArtNo, sPrinter, tmpSettings);
+            UpdateSettingsBotton dialog = new UpdateSettingsBotton(sLocale, strResourcesPath, connDB, iLanguage_ID.ToString(), sArtNo, sDrucker, tmpSettings);
             dialog.Topmost = true;
             bool? dialogValue = dialog.ShowDialog();
             Settings oSett = dialog.outSettings;
