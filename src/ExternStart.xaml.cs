@@ -25,7 +25,6 @@ namespace WPF_smartprinter
     {
         private SqlCeConnection connDB;
         private ManagementObjectSearcher searchInstalledDrivers;
-        private string args = null;
         private string sDriver = string.Empty;
         private string sDriverVersionSettings = string.Empty;
         private string sDBConn = @"Data Source=" + Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\OBLERIO\Printer Settings\Settings.sdf;Persist Security Info=False;";
@@ -37,7 +36,7 @@ namespace WPF_smartprinter
         private string sPathSave = string.Empty;
         private string sPrinterType = string.Empty;
         private ProcessStartInfo ssdal, smartScript;
-        private Settings set;
+        private Settings labelSettings;
 
         [System.Runtime.InteropServices.DllImport("User32.dll")]
         private static extern bool SetForegroundWindow(IntPtr hWnd);
@@ -64,8 +63,7 @@ namespace WPF_smartprinter
             ssdal.CreateNoWindow = true;
             ssdal.WindowStyle = ProcessWindowStyle.Hidden;
 
-            args = App.mArgs;
-            sArgument = args as string;
+            sArgument = App.mArgs;
 
             string[] sParts = null;
             try
@@ -83,11 +81,8 @@ namespace WPF_smartprinter
                 return;
             }
 
-            if (IsLink(sLink) == true)
+            if (IsLink(sLink))
             {
-                string[] SubPath = sParts[0].Split('.');
-                string ext = SubPath[SubPath.Length - 1];
-
                 try
                 {
                     sMaterial = sParts[1];
@@ -150,9 +145,6 @@ namespace WPF_smartprinter
 
             else
             {
-                string[] SubPath = sParts[0].Split('.');
-                string ext = SubPath[SubPath.Length - 1];
-
                 try
                 {
                     sMaterial = sParts[1];
@@ -183,11 +175,6 @@ namespace WPF_smartprinter
                 {
                     string sTempFolder = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\OBLERIO\Printer Settings\OK";
                     if (!System.IO.Directory.Exists(sTempFolder)) System.IO.Directory.CreateDirectory(sTempFolder);
-                    string[] temp = sLink.Split('\\');
-                    string filename = temp[temp.Length - 1];
-
-                    sPathSave = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\OBLERIO\Printer Settings\OK\" + filename;
-
                     sPathSave = sLink;
 
                     connDB = new SqlCeConnection(sDBConn);
@@ -252,11 +239,11 @@ namespace WPF_smartprinter
                             }
 
                             string[] sVersionParts = sDriver.Split('.');
-                            Int32 one = Convert.ToInt32(sVersionParts[0]);
-                            Int32 two = Convert.ToInt32(sVersionParts[1]);
-                            Int32 three = Convert.ToInt32(sVersionParts[2]);
+                            Int32 iMajor = Convert.ToInt32(sVersionParts[0]);
+                            Int32 iMinor = Convert.ToInt32(sVersionParts[1]);
+                            Int32 iBuild = Convert.ToInt32(sVersionParts[2]);
 
-                            sDriverVersionSettings = one.ToString() + "." + two.ToString() + "." + three.ToString();
+                            sDriverVersionSettings = iMajor.ToString() + "." + iMinor.ToString() + "." + iBuild.ToString();
 
                         }
                     }
@@ -280,13 +267,13 @@ namespace WPF_smartprinter
                         {
                             smartScript = new ProcessStartInfo();
                             smartScript.FileName = sSmartScriptPath;
-                            smartScript.Arguments = "--print --text_check --device=" + "\"" + sPrinter + "\"" + " " + "\"" + sPathSave.Replace("\"", "") + "\"" + "";
+                            smartScript.Arguments = "--print --text_check --device=\"" + sPrinter + "\" \"" + sPathSave.Replace("\"", "") + "\"";
 
-                            System.Diagnostics.Process find = new System.Diagnostics.Process();
+                            System.Diagnostics.Process smartScriptProcess = new System.Diagnostics.Process();
 
-                            find.StartInfo = smartScript;
-                            find.Start();
-                            handle = find.MainWindowHandle;
+                            smartScriptProcess.StartInfo = smartScript;
+                            smartScriptProcess.Start();
+                            handle = smartScriptProcess.MainWindowHandle;
                             SetForegroundWindow(handle);
                         }
                         catch
@@ -307,7 +294,7 @@ namespace WPF_smartprinter
                     {
                         smartScript = new ProcessStartInfo();
                         smartScript.FileName = sSmartScriptPath;
-                        smartScript.Arguments = "--print --text_check " + "\"" + sPathSave.Replace("\"", "") + "\"" + "";
+                        smartScript.Arguments = "--print --text_check \"" + sPathSave.Replace("\"", "") + "\"";
 
                         System.Diagnostics.Process.Start(smartScript);
                         Application.Current.Shutdown();
@@ -325,18 +312,18 @@ namespace WPF_smartprinter
             Send();
         }
 
-        private string GetDriver(string sDrivername)
+        private string GetDriver(string sPrinterName)
         {
-            string sTemp = string.Empty;
+            string sDriverName = string.Empty;
 
-            foreach (ManagementObject SingleInfo in searchInstalledDrivers.Get())
+            foreach (ManagementObject queryObj in searchInstalledDrivers.Get())
             {
-                if (SingleInfo["Name"].ToString() == sDrivername)
+                if (queryObj["Name"].ToString() == sPrinterName)
                 {
-                    sTemp = SingleInfo["DriverName"].ToString();
+                    sDriverName = queryObj["DriverName"].ToString();
                 }
             }
-            return sTemp;
+            return sDriverName;
         }
 
         /// <summary>
@@ -348,22 +335,22 @@ namespace WPF_smartprinter
             {
                 string FileData = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\OBLERIO\Printer Settings\settings.ini";
                 {
-                    StreamReader tr = new StreamReader(FileData);
-                    string sSelectedLocal = tr.ReadLine();
+                    StreamReader reader = new StreamReader(FileData);
+                    string sSelectedLocal = reader.ReadLine();
                     sSelectedLocal = sSelectedLocal.Remove(0, 11);
 
-                    string sLanguage = tr.ReadLine();
+                    string sLanguage = reader.ReadLine();
                     int iLanguage = Convert.ToInt32(sLanguage.Remove(0, 13));
 
-                    string sOption = tr.ReadLine();
-                    int iOption = Convert.ToInt32(sOption.Remove(0, 13));
+                    string sCountryID = reader.ReadLine();
+                    int iCountryID = Convert.ToInt32(sCountryID.Remove(0, 13));
 
-                    string saktLocal = tr.ReadLine();
-                    int iaktLocal = Convert.ToInt32(saktLocal.Remove(0, 14));
+                    string sFirstStart = reader.ReadLine();
+                    int iFirstStart = Convert.ToInt32(sFirstStart.Remove(0, 14));
 
-                    tr.Close();
+                    reader.Close();
 
-                    if (iaktLocal == 1)
+                    if (iFirstStart == 1)
                     {
                         CultureInfo CI = Thread.CurrentThread.CurrentUICulture;
                         sLocale = CI.Name;
@@ -436,7 +423,7 @@ namespace WPF_smartprinter
                 {
                     while (rdr.Read())
                     {
-                        set = new Settings
+                        labelSettings = new Settings
                         {
                             sSettings = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\OBLERIO\Printer Settings\settings\" + rdr[0].ToString(),
                             fHorizontal = Convert.ToDouble(rdr[1].ToString()),
@@ -453,10 +440,10 @@ namespace WPF_smartprinter
                     connDB.Close();
                 }
 
-                if (set == null)
+                if (labelSettings == null)
                     MessageBox.Show("No settings found for '" + sMaterial + "'!");
                 else
-                    SendSettings(set);
+                    SendSettings(labelSettings);
             }
         }
 
@@ -470,15 +457,15 @@ namespace WPF_smartprinter
 
                     ssdal.Arguments = "/p \"" + sPrinter + "\" settings import \"" + selected.sSettings + "\"";
 
-                    using (Process LoadSettingsSDALProcess = Process.Start(ssdal))
-                        LoadSettingsSDALProcess.WaitForExit();
+                    using (Process proc = Process.Start(ssdal))
+                        proc.WaitForExit();
 
                     if (selected.fVertical == 0)
                         selected.fVertical = 0.1;
 
                     if (sPrinterType == "TP343" || sPrinterType == "TP345")
                     {
-                        if (selected.bV_Offset == true)
+                        if (selected.bV_Offset)
                             TP343_Seagull.SetVorlagenanfangAnpassung(sPrinter, 0);
                         else
                             TP343_Seagull.SetVorlagenanfangAnpassung(sPrinter, (float)selected.fVertical);
@@ -488,7 +475,7 @@ namespace WPF_smartprinter
 
                     if (sPrinterType == "TP298")
                     {
-                        if (selected.bV_Offset == true)
+                        if (selected.bV_Offset)
                             TP298_Seagull.SetVorlagenanfangAnpassung(sPrinter, 0, sDriverVersionSettings);
                         else
                             TP298_Seagull.SetVorlagenanfangAnpassung(sPrinter, (float)selected.fVertical, sDriverVersionSettings);
@@ -498,7 +485,7 @@ namespace WPF_smartprinter
 
                     if (sPrinterType == "smartPrinter")
                     {
-                        if (selected.bV_Offset == true)
+                        if (selected.bV_Offset)
                             smartPrinter_Seagull.SetVorlagenanfangAnpassung(sPrinter, 0);
                         else
                             smartPrinter_Seagull.SetVorlagenanfangAnpassung(sPrinter, (float)selected.fVertical);
@@ -507,8 +494,8 @@ namespace WPF_smartprinter
                 }
                 else
                 {
-                    MBox MB = new MBox("Warning", "File '" + selected.sSettings + "' missing, Import aborted!", "OK");
-                    MB.ShowDialog();
+                    MBox box = new MBox("Warning", "File '" + selected.sSettings + "' missing, Import aborted!", "OK");
+                    box.ShowDialog();
                 }
             }
             catch (Exception e)
@@ -519,10 +506,8 @@ namespace WPF_smartprinter
 
         protected bool IsLink(string txt)
         {
-            bool isLink = false;
             var reg = new System.Text.RegularExpressions.Regex(@"http://([\w+?\.\w+])+([a-zA-Z0-9\~\!\@\#\$\%\^\&amp;\*\(\)_\-\=\+\\\/\?\.\:\;\'\,]*)?", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
-            isLink = reg.IsMatch(txt);
-            return isLink;
+            return reg.IsMatch(txt);
         }
 
 
