@@ -224,11 +224,11 @@ namespace WPF_smartprinter
                     sPathPic = sPath;
                 }
             }
-            catch (Exception Exc)
+            catch (Exception ex)
             {
                 // If the copy fails, sPathPic still holds the original location, because it was
                 // set before copying.
-                MessageBox.Show(Exc.Message);
+                MessageBox.Show(ex.Message);
             }
         }
 
@@ -268,10 +268,9 @@ namespace WPF_smartprinter
                     cmd.Parameters.Add("@Versatz_V", System.Data.SqlDbType.Float);
                     cmd.Parameters.Add("@Drucker", System.Data.SqlDbType.NVarChar);
                     cmd.Parameters.Add("@Heat", System.Data.SqlDbType.Int);
-                    string[] _dir = sPathSettings.Split("\\".ToCharArray());
                     // The path is stored relative to the settings folder, e.g. D:\x\label.sds
                     // becomes \Own\label.sds.
-                    cmd.Parameters[0].Value = "\\Own\\" + _dir[_dir.Length - 1]; ;
+                    cmd.Parameters[0].Value = "\\Own\\" + directories[directories.Length - 1];
                     cmd.Parameters[1].Value = sDescription;
                     cmd.Parameters[2].Value = sPathPic;
                     // The TextChanged handlers keep these boxes parsable in the current culture.

@@ -9,7 +9,7 @@ namespace WPF_smartprinter
     /// </summary>
     public partial class Info : Window
     {
-        public Info(string sInterface)
+        public Info(string sDALVersion)
         {
             InitializeComponent();
 
@@ -18,7 +18,7 @@ namespace WPF_smartprinter
 
             tbProgramVersion.Text = version.ToString();
 
-            tbDLLVersion.Text = sInterface;
+            tbDLLVersion.Text = sDALVersion;
         }
 
         private void btnOK_Click(object sender, RoutedEventArgs e)

@@ -112,30 +112,30 @@ namespace WPF_smartprinter
         #endregion
         #region Events
         /// <summary>
-        /// Rewriting t.Text inside this handler raises TextChanged again, so each correction is
+        /// Rewriting the text inside this handler raises TextChanged again, so each correction is
         /// itself checked once more. Example: typing "300" parses to 300 and becomes "255", which
         /// then parses cleanly and stays.
         /// </summary>
         private void tb_TextChanged(object sender, TextChangedEventArgs e)
         {
-            TextBox t = sender as TextBox;
+            TextBox textBox = sender as TextBox;
             // check if input is a valid number.
             int i = -1;
             // On a failed parse TryParse leaves i at 0, so the range check below never fires for
             // non-numeric or empty text.
-            if (!int.TryParse(t.Text, out i))
+            if (!int.TryParse(textBox.Text, out i))
             {
                 // if not remove unacceptable characters.
                 var change = e.Changes.ElementAt(0);
                 int added = change.AddedLength;
                 int offset = change.Offset;
 
-                t.Text = t.Text.Remove(offset, added);
+                textBox.Text = textBox.Text.Remove(offset, added);
             }
 
             // ensure range is between 0 - 255.
             if (i < 0 || i > 255)
-                t.Text = "255";
+                textBox.Text = "255";
         }
         private void btnSetIpCancel_Click(object sender, RoutedEventArgs e)
         {
@@ -172,22 +172,22 @@ namespace WPF_smartprinter
 
         private void btnSetIpOK_Click(object sender, RoutedEventArgs e)
         {
-            string str = string.Empty;
+            string sCommand = string.Empty;
             if (rbstatic.IsChecked == true)
             {
                 string sIpAddress = tbIP1.Text + "." + tbIP2.Text + "." + tbIP3.Text + "." + tbIP4.Text;
                 string sGateway = tbGateway1.Text + "." + tbGateway2.Text + "." + tbGateway3.Text + "." + tbGateway4.Text;
                 string sSubnet = tbSubnet1.Text + "." + tbSubnet2.Text + "." + tbSubnet3.Text + "." + tbSubnet4.Text;
 
-                str = "^NSp," + sIpAddress + "," + sSubnet + "," + sGateway + ",0,Y,300,0,9100" + "\n";
+                sCommand = "^NSp," + sIpAddress + "," + sSubnet + "," + sGateway + ",0,Y,300,0,9100" + "\n";
             }
             else
             {
-                    str = "^NSd\n";
+                    sCommand = "^NSd\n";
             }
             // The command goes to the printer chosen by the caller. This handler neither saves the
             // values nor closes the window.
-            RawPrinterHelper.SendStringToPrinter(sPrinterName, str);
+            RawPrinterHelper.SendStringToPrinter(sPrinterName, sCommand);
         }
 
         private void rbstatic_Checked(object sender, RoutedEventArgs e)

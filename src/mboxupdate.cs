@@ -31,13 +31,13 @@ namespace WPF_smartprinter
             webClient.Proxy.Credentials = System.Net.CredentialCache.DefaultCredentials;
             webClient.DownloadProgressChanged += new System.Net.DownloadProgressChangedEventHandler(webClient_DownloadProgressChanged);
             webClient.DownloadFileCompleted += new System.ComponentModel.AsyncCompletedEventHandler(webClient_DownloadFileCompleted);
-            Uri burl = new Uri(@"http://updates.example/download/Printer_Settings.zip");
-            webClient.DownloadFileAsync(burl, System.IO.Path.GetTempPath() + "Printer_Settings.zip");
+            Uri url = new Uri(@"http://updates.example/download/Printer_Settings.zip");
+            webClient.DownloadFileAsync(url, System.IO.Path.GetTempPath() + "Printer_Settings.zip");
         }
 
         private void webClient_DownloadFileCompleted(object sender, System.ComponentModel.AsyncCompletedEventArgs e)
         {
-            string B = string.Empty;
+            string sFileName = string.Empty;
 
             try
             {
@@ -50,10 +50,10 @@ namespace WPF_smartprinter
                     {
                         // extract the files
                         entry.Extract(System.IO.Path.GetTempPath(), Ionic.Zip.ExtractExistingFileAction.OverwriteSilently);
-                        B = entry.FileName;
+                        sFileName = entry.FileName;
                     }
                 }
-                System.Diagnostics.Process.Start(System.IO.Path.GetTempPath() + B);
+                System.Diagnostics.Process.Start(System.IO.Path.GetTempPath() + sFileName);
                 Application.Current.Shutdown();
             }
             catch (Exception ex)
